@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EnhancedUI.EnhancedScroller;
+using Script.Model;
+using Script.Scene.Scroller;
+using Script.Common;
+using Script.UI.Scroller.CellViews;
+using Script.Global;
+
+namespace Script.UI.Scroller.Controller
+{
+    public class MutiBattleScrollerController : MonoBehaviour, IEnhancedScrollerDelegate
+    {
+        private List<BattleHistoryLog> _data;
+        public EnhancedScroller myScroller;
+        public BaseCellView cellViewPrefab;
+        private SelectRole mySelect;
+        // Use this for initialization
+        void Start()
+        {
+            Application.targetFrameRate = 60;
+            myScroller.Delegate = this;
+        }
+
+        public void LoadData(List<BattleHistoryLog> data)
+        {
+            _data = data;
+            myScroller.ReloadData();
+        }
+
+
+        #region EnhancedScroller Handlers
+
+        /// <summary>
+        /// This tells the scroller the number of cells that should have room allocated. This should be the length of your data array.
+        /// </summary>
+        /// <param name="scroller">The scroller that is requesting the data size</param>
+        /// <returns>The number of cells</returns>
+        public int GetNumberOfCells(EnhancedScroller scroller)
+        {
+            // in this example, we just pass the number of our data elements
+            return _data.Count;
+        }
+
+        /// <summary>
+        /// This tells the scroller what the size of a given cell will be. Cells can be any size and do not have
+        /// to be uniform. For vertical scrollers the cell size will be the height. For horizontal scrollers the
+        /// cell size will be the width.
+        /// </summary>
+        /// <param name="scroller">The scroller requesting the cell size</param>
+        /// <param name="dataIndex">The index of the data that the scroller is requesting</param>
+        /// <returns>The size of the cell</returns>
+        public float GetCellViewSize(EnhancedScroller scroller, int dataIndex)
+        {
+            return 120;
+        }
+
+
+        /// <summary>
+        /// Gets the cell to be displayed. You can have numerous cell types, allowing variety in your list.
+        /// Some examples of this would be headers, footers, and other grouping cells.
+        /// </summary>
+        /// <param name="scroller">The scroller requesting the cell</param>
+        /// <param name="dataIndex">The index of the data that the scroller is requesting</param>
+        /// <param name="cellIndex">The index of the list. This will likely be different from the dataIndex if the scroller is looping</param>
+        /// <returns>The cell for the scroller to use</returns>
+        public EnhancedScrollerCellView GetCellView(EnhancedScroller scroller, int dataIndex, int cellIndex)
+        {
+            // first, we get a cell from the scroller by passing a prefab.
+            // if the scroller finds one it can recycle it will do so, otherwise
+            // it will create a new cell.
+            MutiBattleCellView cellView = scroller.GetCellView(cellViewPrefab) as MutiBattleCellView;
+            cellView.SetData(_data[dataIndex]);
+            cellView.mySelect = mySelect;
+            // return the cell to the scroller
+            return cellView;
+        }
+        #endregion
+
+        #region 点击事件
+        public void BtnChallenge_OnClick()
+        {
+            Singleton<GlobalUI>.Instance.MemberListJs.Show();
+        }
+
+        #endregion
+    }
+}
