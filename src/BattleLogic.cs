@@ -73,7 +73,7 @@ public class BattleLogic : Singleton<BattleLogic>
     public bool isCritical(BattleUnit originUnit, BattleUnit targetUnit, BattleSkill curSkill)
     {
         var originCri = CommonFuc.SetSkillStateAttrUp(104, originUnit.Cri, originUnit, curSkill);
-        var targetCri = 0.18f + targetUnit.Dog / 50;
+        var targetCri = 0.18f + targetUnit.Eva / 50;
         if (targetCri > 0.4f)
             targetCri = 0.4f;
         targetCri = CommonFuc.SetBaseStateAttrUp(107, targetCri, targetUnit);
@@ -246,7 +246,7 @@ public class BattleLogic : Singleton<BattleLogic>
             return;
         }
 
-        if (log.CollisionType != CollisionType.默认)
+        if (log.CollisionType != CollisionType.无)
         {
             textBattleLog.text += "技能碰撞,";
             switch (log.CollisionType)

@@ -9,7 +9,6 @@ using Script.Global;
 using Script.Model;
 using Script.Common;
 using UnityEngine.EventSystems;
-using Script.OdinEditor.OdinAssets.Scripts.Map;
 using Script.UI;
 
 public class MapInfo : BaseUI

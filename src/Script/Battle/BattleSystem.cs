@@ -743,7 +743,7 @@ namespace Script.Battle
             //护盾开始，护盾有物理防御效果
             if (targetUnit.Shield > 0 && Random.Range(0.0f, 1.0f) >
                 CommonFuc.SetAllAttrUp(341, 0, originUnit, curSkill) &&
-                damageValue > 0 && curSkill.BaseInfo.type == SkillTypes.物理)
+                damageValue > 0 && curSkill.BaseInfo.type == SkillTypes.伤害)
             {
                 int thisDamage =
                     (int)CommonFuc.SetAllAttrUp(338, damageValue, originUnit, curSkill);
@@ -762,7 +762,7 @@ namespace Script.Battle
                 skillLog.ShieldDamageValue = thisDamage;
             }
 
-            if (curSkill.BaseInfo.type == SkillTypes.物理 && curSkill.BaseInfo.target != SkillTarget.自身)
+            if (curSkill.BaseInfo.type == SkillTypes.伤害 && curSkill.BaseInfo.target != SkillTarget.自身)
             {
                 // Life steal heals the caster through TakeDamage with a negative value, for
                 // example 30% of 200 heals 60.
@@ -851,7 +851,7 @@ namespace Script.Battle
                 skillLog.DamageValue = damageValue;
                 skillLogs.Add(skillLog);
                 //斩杀特效
-                if (curSkill.BaseInfo.type == SkillTypes.物理 &&
+                if (curSkill.BaseInfo.type == SkillTypes.伤害 &&
                     targetUnit.CurrentHp < targetUnit.MaxHp *
                     CommonFuc.SetAllAttrUp(315, 0, originUnit, curSkill) && targetUnit.CurrentHp < originUnit.Atk * 10)
                 {

@@ -1,4 +1,3 @@
-using Assets.Script.Battle;
 using Script.Battle;
 using Script.Global;
 using Script.Model;
@@ -138,7 +137,7 @@ namespace Script.Common {
                         continue;
                     }
                     float eleRate = 1f;
-                    if (!role.ContainsLingGen(skill.element) && skill.element!=Elements.无)
+                    if (!role.ContainsLingGen(skill.element) && skill.element!=SkillElement.无)
                     {
                         eleRate = 0.6f;
                     }

@@ -1,4 +1,3 @@
-using Assets.Script.Battle;
 using Script.Battle;
 using Script.OdinEditor.OdinAssets.Scripts.Character;
 using Script.OdinEditor.OdinAssets.Scripts.Items;

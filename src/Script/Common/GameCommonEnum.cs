@@ -75,6 +75,13 @@ namespace Script.Common
         体质,
         灵巧,
         悟性,
+        技能冷却 = 301,
+        释放间隔 = 305,
+        技能冷却时间 = 306,
+        剑刃 = 317,
+        极速冷却几率 = 320,
+        瞬发 = 322,
+        开战护盾 = 339,
     }
     public enum EquipPart  //装备类型
     {
@@ -100,6 +107,7 @@ namespace Script.Common
         水,
         火,
         雷,
+        顿悟,
     }
     public enum SkillTarget
     {
@@ -157,6 +165,7 @@ namespace Script.Common
         境界,
         剩余寿命,
         灵根数量,
+        无,
     }
 
     public enum MemberListType

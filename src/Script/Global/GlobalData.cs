@@ -286,6 +286,9 @@ namespace Script.Global
                 {
                     CommonIntWorldLevel, 1
                 },
+                {
+                    "playerMenPaiId", 0
+                },
             };
             InitShenShou();
         }

@@ -29,7 +29,7 @@ namespace Script.Model
         public Dictionary<int, List<int>> EquipTuZhiIdList = new Dictionary<int, List<int>>() ; //装备图纸 已掌握
         public Dictionary<int, List<int>> DanTuZhiIdList = new Dictionary<int, List<int>>() ; //丹方 已掌握
         
-        public Dictionary<BuildingType, int> BuildingLv;
+        public Dictionary<BuildingType, int> BuildingLv = new Dictionary<BuildingType, int>() { { BuildingType.门派, 1 }, { BuildingType.炼器, 1 }, { BuildingType.炼丹, 1 }, { BuildingType.仓库, 1 } };
         
         public WorldBossData BossData;
         

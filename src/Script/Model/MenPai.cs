@@ -1,10 +1,8 @@
 using Script.Battle;
 using Script.Common;
 using Script.Global;
-using Script.Scene.Battle;
 using Script.Scene.Scroller;
-using Script.UI.Tips;
-using Script.UI.UIUpdateCalc;
+using static Script.UI.Tips;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -180,11 +178,11 @@ namespace Script.Model
             {
                 if (MemberList.Count >= MaxMenPaiRoleCount)
                 {
-                    GlobalUI.Instance.TipJs.ShowAlert("门派人数达到上限", callback:null, true);
+                    GlobalUI.Instance.TipJs.ShowAlert("门派人数达到上限", sel:null, true);
                     return false;
                 } else if (MemberList.Count > GetMaxCountByLv())
                 {
-                    GlobalUI.Instance.TipJs.ShowAlert("门派人数达到上限，请提升门派等级", callback:null, true);
+                    GlobalUI.Instance.TipJs.ShowAlert("门派人数达到上限，请提升门派等级", sel:null, true);
                     return false;
                 }
             }
@@ -668,7 +666,7 @@ namespace Script.Model
                         text += $"，被「{targetQueue[0].Name}」击退了";
                     }
                     bLog = battleHistoryLog;
-                }, new FightExt(winTimes:0, isPlayer:IsPlayer()));
+                }, new FightExt(winTimes:0, needRender:IsPlayer()));
             }
             if (IsPlayer())
             {

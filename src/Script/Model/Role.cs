@@ -4,7 +4,7 @@ using System.Linq;
 using Script.Common;
 using Script.Global;
 using Script.OdinEditor.OdinAssets.Scripts.Character;
-using Script.Serializable;
+using Script.Extension;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -1085,7 +1085,7 @@ namespace Script.Model
             foreach (var sk in pet.Skills) SkillIds.Add(sk.index);
         }
 
-        public Dictionary<RoleState, float> GetUnitStatesRate(bool isResistance, bool isBack)
+        public Dictionary<RoleState, float> GetUnitStatesRate(bool isResistance = true, bool isBack = false)
         {
             var dic = new Dictionary<RoleState, float>();
             foreach (var skillId in SkillIds)

@@ -1,6 +1,5 @@
 using Script.Common;
 using Script.Global;
-using Script.UI.Tools;
 using UnityEngine;
 using UnityEngine.UI;
 

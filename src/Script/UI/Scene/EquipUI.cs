@@ -438,9 +438,9 @@ namespace Script.UI.Scene
                 bool isUse = true;
                 switch (eType)
                 {
-                    case ConsumableType.资质丹:
-                    case ConsumableType.领悟书:
-                    case ConsumableType.宠物:
+                    case ConsumableType.丹药:
+                    case ConsumableType.秘籍:
+                    case ConsumableType.兽血:
                         Singleton<GlobalUI>.Instance.MemberListJs.ShowByType(MemberListType.选择,
                             Singleton<GlobalData>.Instance.PlayerMenPaiId, myRole =>
                             {
@@ -561,11 +561,11 @@ namespace Script.UI.Scene
                         Singleton<GlobalUI>.Instance.MainJs.ShowToast("灵石增加了");
                         break;
                     case ConsumableItemEffectType.兽丹:
-                        Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi = (int)DoOperate(Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi, effect);
+                        Singleton<GlobalData>.Instance.GetPlayerMenPai().ShouDan = (int)DoOperate(Singleton<GlobalData>.Instance.GetPlayerMenPai().ShouDan, effect);
                         Singleton<GlobalUI>.Instance.MainJs.ShowToast("兽丹增加了");
                         break;
                     case ConsumableItemEffectType.药草:
-                        Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi = (int)DoOperate(Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi, effect);
+                        Singleton<GlobalData>.Instance.GetPlayerMenPai().YaoCao = (int)DoOperate(Singleton<GlobalData>.Instance.GetPlayerMenPai().YaoCao, effect);
                         Singleton<GlobalUI>.Instance.MainJs.ShowToast("药草增加了");
                         break;
                 }

@@ -6,7 +6,6 @@ using Script.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Script.Model;
-using Example;
 
 namespace Script.UI.Scene
 {

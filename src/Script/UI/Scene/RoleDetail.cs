@@ -6,7 +6,6 @@ using Script.Global;
 using Script.Model;
 using Script.OdinEditor.OdinAssets.Scripts.Character;
 using Script.UI.Scroller.Controller;
-using Tips;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -454,7 +453,7 @@ namespace Script.UI.Scene
 
             if (equip != null)
             {
-                if (equip.ItemType == ItemType.Equip)
+                if (equip.ItemType == ItemType.装备)
                 {
                     GlobalUI.Instance.EquipJs.ShowEquip((Equip) equip, _role, true);
                 }

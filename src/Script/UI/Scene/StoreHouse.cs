@@ -71,7 +71,7 @@ namespace Script.UI.Scene
         {
             if (item.ItemType == ItemType.装备 || item.ItemType == ItemType.宠物 ||
                 (item.ItemType == ItemType.消耗品 &&
-                 (((ConsumableItem) item).Type != ConsumableType.可叠加 &&
+                 (((ConsumableItem) item).Type != ConsumableType.丹药 &&
                   ((ConsumableItem) item).Type != ConsumableType.其他)))
             {
                 if (GlobalData.Instance.ItemList.Count == GlobalData.Instance.GetMaxHouseNum())

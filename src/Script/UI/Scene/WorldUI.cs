@@ -2,7 +2,6 @@ using Script.Common;
 using Script.Global;
 using Script.Model;
 using Script.UI.Scene.Logic;
-using Tips;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -187,6 +186,7 @@ namespace Script.UI.Scene
 
         public void GenerateMoZu()
         {
+            GlobalData.Instance.CommonSave.CurMoZuLevel++;
             switch (GlobalData.Instance.CommonSave.CurMoZuLevel)
             {
                 case 1:

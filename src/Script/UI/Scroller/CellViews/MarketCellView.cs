@@ -75,15 +75,15 @@ namespace Script.UI.Scroller.CellViews
         {
             if (_item is Equip equip)
             {
-                GlobalUI.Instance.EquipJs.ShowEquip(equip, isShowXiangYuanAndHandle:false);
+                GlobalUI.Instance.EquipJs.ShowEquip(equip, showBtn:false);
             }
             else if(_item is ConsumableItem consumableItem)
             {
-                GlobalUI.Instance.EquipJs.ShowConsumableItem(consumableItem, isShowXiangYuanAndHandle: false);
+                GlobalUI.Instance.EquipJs.ShowConsumableItem(consumableItem, showBtn: false);
             }
             else if (_item is Pet pet)
             {
-                GlobalUI.Instance.EquipJs.ShowPet(pet, null, isShowXiangYuanAndHandle: false);
+                GlobalUI.Instance.EquipJs.ShowPet(pet, null, showBtn: false);
             }
         }
 

@@ -19,8 +19,6 @@ using Script.UI;
 using Script.UI.Scroller.CellViews;
 using Script.OdinEditor.OdinAssets.Scripts.Character;
 using Script.Extension;
-using Script.SuperMiniMonoTween;
-using Script.SuperMiniMonoTween.Core;
 namespace Script.UI.Scroller.Controller
 {
     public class DailyScrollerController : BaseUI, IEnhancedScrollerDelegate

@@ -6,7 +6,7 @@ using Script.Scene.Scroller;
 using Script.Common;
 using Script.UI.Scroller.CellViews;
 using Script.Global;
-using Example;
+using static Example;
 using UnityEngine.UI;
 
 namespace Script.UI.Scroller.Controller
@@ -99,7 +99,7 @@ namespace Script.UI.Scroller.Controller
         {
             Singleton<GlobalUI>.Instance.AdJs.ShowRewardAdWithFuc(new AdFuc(() =>
             {
-                Singleton<GlobalData>.Instance.GlobalSave.AddXianShi();
+                Singleton<GlobalData>.Instance.GlobalSave.AddXianShi(1);
                 Singleton<GlobalUI>.Instance.MainJs.ShowToast("获得1仙石");
                 textXianshi.text = "仙石：" + Singleton<GlobalData>.Instance.GlobalSave.XianShi.ToString();
 

@@ -4,7 +4,6 @@ using EnhancedUI.EnhancedScroller;
 using Script.Model;
 using Script.Scene.Scroller;
 using Script.Common;
-using Example;
 using Script.UI.Scroller.CellViews;
 using Script.Global;
 using System.Linq;

@@ -48,7 +48,7 @@ namespace Script.OdinEditor.OdinAssets.Scripts.Character
 
         public string GetDamageStr()
         {
-            if (type != SkillTypes.普通攻击 || damageExpression == "")
+            if (type != SkillTypes.伤害 || damageExpression == "")
                 return "无";
             string damageStr = "攻击伤害";
             string[] parts = damageExpression.Split('*');
