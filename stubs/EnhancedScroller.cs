@@ -32,7 +32,13 @@ namespace EnhancedUI.EnhancedScroller
         readonly List<float> sizes = new();
         GameObject holder;
 
-        public IEnhancedScrollerDelegate Delegate { get; set; }
+        IEnhancedScrollerDelegate _delegate;
+        bool reloadPending;
+
+        // Setting the delegate asks for a reload on the scroller's next Update, as the real scroller does.
+        public IEnhancedScrollerDelegate Delegate { get => _delegate; set { _delegate = value; reloadPending = true; } }
+
+        void Update() { if (reloadPending) ReloadData(); }
         public float ScrollPosition { get; set; }
 
         Transform Holder
@@ -51,6 +57,7 @@ namespace EnhancedUI.EnhancedScroller
 
         public void ReloadData(float scrollPositionFactor = 0)
         {
+            reloadPending = false;
             Release();
             sizes.Clear();
             if (Delegate == null) return;

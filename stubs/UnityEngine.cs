@@ -159,11 +159,13 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        // The object searched from counts whatever its own state (the scripts read a hidden button's
+        // label); below it, inactive objects are skipped unless includeInactive.
         static void Collect<T>(GameObject go, bool all, List<T> list)
         {
-            if (!all && !go.activeInHierarchy) return;
             list.AddRange(go.components.OfType<T>());
-            foreach (var t in go.transform.children) Collect(t.gameObject, all, list);
+            foreach (var t in go.transform.children)
+                if (all || t.gameObject.activeSelf) Collect(t.gameObject, all, list);
         }
 
         // Builds the clone's objects and empty components (no messages yet), recording original -> clone.
