@@ -131,9 +131,9 @@ namespace Host
 
             Options(rd.DDBattle, typeof(WorkBattleType), rd.ChangeBattleWork);
             Options(rd.DDProduce, typeof(WorkProductionType), rd.ChangeProduceWork);
-            sh.sliderRarity.minValue = 1;
-            sh.sliderRarity.maxValue = 5;
             sh.sliderRarity.onValueChanged.AddListener(_ => sh.OnSliderChange());
+            sh.sliderRarity.maxValue = 5;
+            sh.sliderRarity.minValue = 1;
 
             root.SetActive(true);
             Step();

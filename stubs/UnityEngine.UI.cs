@@ -90,9 +90,12 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        [SerializeField] float m_Value;
-        public float minValue, maxValue = 1;
+        [SerializeField] float m_Value, m_MinValue, m_MaxValue = 1;
         public UnityEvent<float> onValueChanged = new();
+
+        // Changing the range re-clamps the value, as Unity does.
+        public float minValue { get => m_MinValue; set { m_MinValue = value; this.value = m_Value; } }
+        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; this.value = m_Value; } }
 
         public float value
         {

@@ -17,10 +17,12 @@ namespace Game.Tests
 
         protected GameTest()
         {
+            if (Scene.Root != null) Scene.Destroy(Scene.Root); // closes the last test's panels before the reset
             ES3.SaveFolder = SaveDir;
             UnityEngine.Random.InitState(1234);
             var data = GlobalData.Instance;
-            (data.GlobalSave, data.StopTime, data.BattleListIsOpen, data.CurEquipChooseRole, data.CurLearnRole) = (null, false, false, null, null);
+            (data.GlobalSave, data.StopTime, data.BeforeTimeStatus, data.BattleListIsOpen, data.CurEquipChooseRole, data.CurLearnRole, data.MonthTime)
+                = (null, false, false, false, null, null, 1.5f);
             Scene.Build();
         }
 

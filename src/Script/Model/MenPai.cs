@@ -180,7 +180,7 @@ namespace Script.Model
                 {
                     GlobalUI.Instance.TipJs.ShowAlert("门派人数达到上限", sel:null, true);
                     return false;
-                } else if (MemberList.Count > GetMaxCountByLv())
+                } else if (MemberList.Count >= GetMaxCountByLv())
                 {
                     GlobalUI.Instance.TipJs.ShowAlert("门派人数达到上限，请提升门派等级", sel:null, true);
                     return false;
@@ -872,7 +872,7 @@ namespace Script.Model
                     return;
                 }
                 _lingShi -= consume;
-                targetMp._friendship += 5;
+                targetMp.ChangeSetFriendShip(5);
                 targetMp._lingShi += consume;
                 GlobalUI.Instance.MainJs.ShowToast("友好度上升5");
                 GlobalUI.Instance.MenPaiListJs.scrollerController.Reload();

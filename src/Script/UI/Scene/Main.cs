@@ -105,6 +105,7 @@ namespace Script.UI.Scene
         {
             if (_toastTime > 0)
             {
+                ShowTips();
                 _toastTime -= Time.deltaTime;
                 if (_toastTime <= 0)
                 {
@@ -125,16 +126,20 @@ namespace Script.UI.Scene
 
         public void ShowToast(string info)
         {
-            if (!TipJs.gameObject.activeSelf)
-            {
-                TipJs.transform.Find("Panel").gameObject.SetActive(false);
-                TipJs.gameObject.SetActive(true);
-            }
-
+            ShowTips();
             var toast = TipJs.transform.Find("Toast");
             toast.gameObject.SetActive(true);
             toast.GetComponentInChildren<Text>().text = info;
             _toastTime = ToastTime;
+        }
+
+        //提示挂在Tips下：对话框关闭后，只留提示显示
+        private void ShowTips()
+        {
+            if (TipJs.gameObject.activeSelf)
+                return;
+            TipJs.transform.Find("Panel").gameObject.SetActive(false);
+            TipJs.gameObject.SetActive(true);
         }
 
         public void CheckInit()
@@ -167,7 +172,6 @@ namespace Script.UI.Scene
             RefillDaily();
             CalZhanLi();
             ReloadLists();
-            GlobalSave.Instance.SaveGame();
         }
 
         private static void AddTuZhi(Dictionary<int, List<int>> list, int lv, int id)

@@ -176,7 +176,7 @@ namespace Script.UI.Scene
             ItemBase item = new ItemBase();
             foreach (ItemBase itemBase in GlobalData.Instance.ItemList)
             {
-                if (itemBase.ItemId == id)
+                if (itemBase.ItemId == id && itemBase.ItemType == ItemType.消耗品)
                 {
                     item = itemBase;
                 }

@@ -130,7 +130,7 @@ namespace Script.UI.Scroller.Controller
                         }
                         break;
                     case MemberListType.师傅:
-                        if (role.Pupils.Count > Role.MaxPupilCount)
+                        if (role.Pupils.Count >= Role.MaxPupilCount)
                         {
                             flag = true;
                         }
