@@ -26,10 +26,14 @@ namespace Game.Tests
                 id => Assert.Contains(id, Data.PreloadConsumableItem.Keys));
             Assert.Equal((ConsumableType.秘籍, ConsumableType.兽血), (Data.PreloadConsumableItem[2101].consumableType, Data.PreloadConsumableItem[3101].consumableType));
             Assert.All(Enumerable.Range(10101, 14).Concat(new[] { 99900, 99901, 99902, 99502 }), id => Assert.Contains(id, Data.PreloadRole.Keys));
-            Assert.All(Data.PreloadRole.Values.Where(r => r.imgId > 90000), r => Assert.NotNull(UnityEngine.Resources.Load<UnityEngine.Texture2D>("Images/Role/monster/" + r.imgId)));
+            // Portraits: every monster image in the data and every id Role.GenerateImageId can draw.
+            Assert.All(Data.PreloadRole.Values.Where(r => r.imgId > 90000).Select(r => "monster/" + r.imgId)
+                .Concat(Enumerable.Range(11000, 94).Concat(Enumerable.Range(12000, 56)).Select(id => id.ToString())),
+                path => Assert.NotNull(UnityEngine.Resources.Load<UnityEngine.Texture2D>("Images/Role/" + path)));
             Assert.Contains(310001, Data.PreloadEvent.Keys);
             Assert.True(Data.PreloadEvent.Keys.Count(id => id >= 110101 && id <= 199999) >= GlobalData.DailyEventMaxNum);
-            Assert.Equal(Enum.GetValues<EventResultTypes>().OrderBy(t => t), Data.PreloadEvent.Values
+            // Every result kind the code acts on is reachable; the kinds whose cases are empty are not shipped.
+            Assert.Equal(Enum.GetValues<EventResultTypes>().Except(new[] { EventResultTypes.袭击, EventResultTypes.门派友好, EventResultTypes.门派臣服 }).OrderBy(t => t), Data.PreloadEvent.Values
                 .SelectMany(e => e.options).SelectMany(o => o.results).Select(r => r.type).Distinct().OrderBy(t => t));
         }
 

@@ -474,6 +474,30 @@ public class ItemAndWorldTests : GameTest
         Assert.DoesNotContain("opened", Run("call World ChallengeShenShou") + Run("call World SendChallengeShenShou"));
     }
 
+    // A lost fight leaves a disciple hurt and refused; a month gives back 0.1 of health, up to 1, and the same disciple fights again.
+    [Fact]
+    public void Rule_Clock_HealthComesBackAfterALostFight()
+    {
+        StartGame();
+        var hero = Member();
+        Champion(CS.BossData.curBoss);
+        Run("call World ShowByType 0");
+        Run("call World ChallengeShenShou");
+        Run(Pick);
+        Run("call Battle SetActive False");
+        var hurt = hero.BattleStatus;
+        Assert.InRange(hurt, 0f, 0.5f);
+        Run("call World ChallengeShenShou");
+        Assert.DoesNotMatch("opened: .*Battle", Run(Pick));
+        Run("call Tips Hide");
+        StartAndClockTests.Months(1);
+        Assert.Equal(hurt + 0.1f, hero.BattleStatus, 4);
+        StartAndClockTests.Months(10);
+        Assert.Equal(1f, hero.BattleStatus);
+        Run("call World ChallengeShenShou");
+        Assert.Matches("opened: .*Battle", Run(Pick));
+    }
+
     [Fact]
     public void Job22_DemonRealm_GateSummonRaid()
     {
@@ -481,7 +505,13 @@ public class ItemAndWorldTests : GameTest
         Run("call World ShowByType 1");
         Run("call World TuXiMoZu");
         Assert.Equal("尚未开启，无法突袭", Alert);
-        CS.MainEventFlag = 1;
+        // A member at the level cap opens the realm at the next year's step.
+        Member().Lv = CS.LvLimit - 1;
+        StartAndClockTests.Months(12);
+        Assert.Equal(0, CS.MainEventFlag);
+        Member().Lv = CS.LvLimit;
+        StartAndClockTests.Months(12);
+        Assert.Contains("「主线」魔族降临", Logs);
         Run("call World TuXiMoZu");
         Assert.Equal("是否开启挑战？击退魔族。", Alert);
         Yes();

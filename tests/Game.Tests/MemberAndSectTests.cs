@@ -78,6 +78,46 @@ namespace Game.Tests
             Assert.Same(shown[2], picked);
         }
 
+        // The first event's 广开山门 sends a newcomer to the 新弟子 list; its row opens its detail and its select takes it in.
+        [Fact]
+        public void Job07_NewDisciples_TakenInFromTheList()
+        {
+            StartGame();
+            Run("wait 1");
+            Run("click EventList/Event0");
+            Run("click Event/btn1");
+            Run("click Event/btnQuit");
+            var newcomer = Assert.Single(Data.NewRoleList);
+            Assert.Contains("opened: MemberList", Run("call MemberList ShowNewRoleList"));
+            Assert.Equal((1, newcomer.Name, "门派：新弟子"), (Rows("MemberList"), Txt("MemberList/Scroller/Member0/textName"), Txt("MemberList/Scroller/Member0/textMp")));
+            Assert.Contains("opened: RoleDetail", Run("click MemberList/Scroller/Member0"));
+            Assert.Equal(newcomer.Name, Txt("RoleDetail/textName"));
+            Run("call RoleDetail Hide");
+
+            Run("click MemberList/Scroller/Member0/btnSelect");
+            Assert.Contains(newcomer.RoleId, Player.MemberList);
+            Assert.Same(newcomer, Data.RoleIndex[newcomer.RoleId]);
+            Assert.Equal((0, 0), (Data.NewRoleList.Count, Rows("MemberList")));
+            Assert.Contains("【" + newcomer.Name + "】 成功加入本门", Logs());
+        }
+
+        // A full sect refuses the newcomer: it stays in the list and out of RoleIndex.
+        [Fact]
+        public void Rule_NewDisciples_RefusedAtTheMemberCap()
+        {
+            Start();
+            while (Player.MemberList.Count < Player.GetMaxCountByLv()) Player.AddRandom();
+            var newcomer = new Role();
+            newcomer.GenerateRandomByTemplate(99502);
+            Data.AddNewList(newcomer);
+            var roles = Data.RoleIndex.Count;
+            Run("call MemberList ShowNewRoleList");
+            Run("click MemberList/Scroller/Member0/btnSelect");
+            Assert.Equal("门派人数达到上限，请提升门派等级", Alert);
+            Assert.Equal((newcomer, roles, 1), (Assert.Single(Data.NewRoleList), Data.RoleIndex.Count, Rows("MemberList")));
+            Assert.DoesNotContain(newcomer, Data.RoleIndex.Values);
+        }
+
         [Fact]
         public void Rule_MemberList_PairingFilters()
         {

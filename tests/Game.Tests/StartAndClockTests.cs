@@ -134,6 +134,18 @@ namespace Game.Tests
             Assert.Contains(Rows("Log"), r => r.Contains("【" + elite.Name + "】 成功加入本门"));
         }
 
+        // With no sect name the good start only refuses: no error, no role, no game.
+        [Fact]
+        public void Rule_GoodStart_EmptyNameOnlyRefuses()
+        {
+            Run("toggle NewGame/toggleGroup/T2");
+            var output = Run("call NewGame GoodBegin");
+            Assert.Contains("tips: 请填写门派名称", output);
+            Assert.DoesNotContain("error", output);
+            Assert.Empty(Data.RoleIndex);
+            Assert.True(Shown("NewGame"));
+        }
+
         [Fact]
         public void Job04_ModeTip_ShowsTheLongTip()
         {
@@ -250,9 +262,17 @@ namespace Game.Tests
             (save.CurDailyEventsCount, save.CurChallengeCount, save.SaveLimit) = (4, 3, true);
             save.DailyEvents.Clear();
             save.MarketList.Clear();
+            Run("call Daily Show");
+            Run("call Daily Reload");
+            Assert.Equal(("完成 4/5", 0), (Text("Daily/textCount"), Rows("Daily/Scroller").Count));
             Data.CommonInt["month"] = 119;
             Months(1);
             Assert.Equal(GlobalData.DailyEventMaxNum, save.DailyEvents.Count);
+            // The open daily panel shows the fresh list.
+            Assert.Equal("完成 0/5", Text("Daily/textCount"));
+            var rows = Rows("Daily/Scroller");
+            Assert.Equal(save.DailyEvents.Count, rows.Count);
+            Assert.All(save.DailyEvents, e => Assert.Contains(e.Name, rows[save.DailyEvents.IndexOf(e)]));
             Assert.All(save.DailyEvents, e => Assert.InRange(e.Index, 110101, 199999));
             Assert.Equal(save.DailyEvents.Count, save.DailyEvents.Select(e => e.Index).Distinct().Count());
             Assert.Equal(0, save.CurDailyEventsCount);
@@ -260,9 +280,30 @@ namespace Game.Tests
             Assert.All(save.MarketList, m => Assert.Equal(m.Item.ItemRarity * 2, m.Price));
             Assert.Equal((3, true), (save.CurChallengeCount, save.SaveLimit));
 
+            // 普通: every twenty years the other shown sects' members get +N gear (N = month / 240), never the player's.
+            var other = Data.RoleIndex[Data.MenPaiDic[1003].MemberList[0]];
             Data.CommonInt["month"] = 239;
             Months(1);
             Assert.Equal((0, false), (save.CurChallengeCount, save.SaveLimit));
+            Assert.Equal((1, 1, 1), (other.Weapon.Lv, other.Armor.Lv, other.FaBao.Lv));
+            Assert.Null(Player.GetMasterRole().Weapon);
+            Data.CommonInt["month"] = 479;
+            Months(1);
+            Assert.Equal(2, other.Weapon.Lv);
+            save.GameMode = GameModeType.休闲;
+            other.Weapon = null;
+            Data.CommonInt["month"] = 719;
+            Months(1);
+            Assert.Null(other.Weapon);
+
+            // Demons win back 20 progress every fifty years, not below 0.
+            save.CurMoZuProgress = 30;
+            Data.CommonInt["month"] = 599;
+            Months(1);
+            Assert.Equal(10, save.CurMoZuProgress);
+            Data.CommonInt["month"] = 1199;
+            Months(1);
+            Assert.Equal(0, save.CurMoZuProgress);
         }
 
         [Fact]

@@ -1,7 +1,7 @@
 /*
  * The scene's main script. Awake registers the panels in GlobalUI, loads the data once and either
  * continues the saved game or opens NewGame. Update runs the game clock: a month every
- * GlobalData.MonthTime seconds unless StopTime is set, with yearly, ten-year and twenty-year steps.
+ * GlobalData.MonthTime seconds unless StopTime is set, with yearly, ten-, twenty- and fifty-year steps.
  * ShowToast shows a short message on the Tips object's Toast child. CheckInit prepares a new
  * world after NewGame has created the sects.
  */
@@ -13,6 +13,7 @@ using Script.Common;
 using Script.Global;
 using Script.Model;
 using Script.Extension;
+using Script.UI.Scene.Logic;
 using Script.UI.Scroller.Controller;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,6 +54,8 @@ namespace Script.UI.Scene
         private const int MarketDanCount = 3;
         private const int MarketPetCount = 1;
         private const int MarketPricePerRarity = 2; //仙石价格 = 稀有度 * 2
+        private const float HealthPerMonth = 0.1f; //每月恢复健康
+        private const int MoZuRecover = 20; //魔族每50年恢复攻略进度
 
         private float _time;
         private float _toastTime;
@@ -243,7 +246,10 @@ namespace Script.UI.Scene
             var data = GlobalData.Instance;
             var month = ++data.CommonInt["month"];
             foreach (var role in data.RoleIndex.Values.ToList())
+            {
                 role.XiuLian();
+                role.BattleStatus = Math.Min(role.BattleStatus + HealthPerMonth, 1f);
+            }
             CalZhanLi();
 
             foreach (var e in data.CurrentEvents.Where(e => e.LeftTime != EventEntity.FixEventTime))
@@ -279,6 +285,7 @@ namespace Script.UI.Scene
             if (month % 120 == 0)
             {
                 RefillDaily();
+                DailyJs.Reload();
                 RestockMarket();
             }
 
@@ -286,7 +293,13 @@ namespace Script.UI.Scene
             {
                 data.CommonSave.CurChallengeCount = 0;
                 data.CommonSave.SaveLimit = false;
+                if (data.CommonSave.GameMode == GameModeType.普通)
+                    foreach (var mp in data.MenPaiDic.Values.Where(m => m.IsShow && !m.IsPlayer()))
+                        MainSceneLogic.Instance.Strengthen(mp.Id, month / 240);
             }
+
+            if (month % 600 == 0)
+                data.CommonSave.CurMoZuProgress = Math.Max(data.CommonSave.CurMoZuProgress - MoZuRecover, 0);
         }
 
         private void PassYear()
@@ -299,6 +312,13 @@ namespace Script.UI.Scene
             data.SetWorldLevel();
 
             var player = data.GetPlayerMenPai();
+            if (data.CommonSave.MainEventFlag == 0 &&
+                player.GetSortMemberList(0).Any(r => r.Lv >= data.CommonSave.LvLimit))
+            {
+                data.CommonSave.MainEventFlag = 1;
+                GlobalUI.Instance.ShowMainLog(MainLogType.主线, "魔族降临，魔气肆虐，可在世界中突袭魔族");
+            }
+
             foreach (var mother in player.GetSortMemberList(0))
             {
                 if (mother.Gender != 0 || !data.RoleIndex.TryGetValue(mother.Spouse, out var father) ||

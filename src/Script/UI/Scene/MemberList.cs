@@ -1,4 +1,6 @@
+using System.Linq;
 using Script.Common;
+using Script.Global;
 using Script.UI.Scroller.Controller;
 
 namespace Script.UI.Scene
@@ -10,6 +12,25 @@ namespace Script.UI.Scene
         public void ShowByType(MemberListType type, int mid, SelectRole sr)
         {
             scrollerController.ShowByType(type, mid, sr);
+            Show();
+        }
+
+        //新弟子列表：选择后收入本门
+        public void ShowNewRoleList()
+        {
+            var data = GlobalData.Instance;
+            scrollerController.ShowByType(MemberListType.新弟子, data.NewRoleList.ToList(), role =>
+            {
+                data.AddRole(role);
+                if (!data.GetPlayerMenPai().Join(role))
+                {
+                    data.RoleIndex.Remove(role.RoleId);
+                    return;
+                }
+
+                data.NewRoleList.Remove(role);
+                ShowNewRoleList();
+            });
             Show();
         }
 

@@ -146,7 +146,8 @@ namespace Script.UI.Scene
             GlobalUI.Instance.AdJs.ShowRewardAdWithFuc(()=>
             {
                 BeginGame();
-                AddGoodMember();
+                if (textFieldName.text != "")
+                    AddGoodMember();
             });
         }
 
