@@ -39,7 +39,7 @@ public class BattleLogic : Singleton<BattleLogic>
             }
             else
             {
-                result = double.Parse(expressArr[1]) * baseAtk;
+                result = double.Parse(expressArr[expressArr.Length - 1]) * baseAtk;
             }
         }
         catch (Exception e)

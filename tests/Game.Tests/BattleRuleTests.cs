@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Script.Battle;
 using Script.Common;
 using Script.Global;
@@ -189,6 +190,57 @@ namespace Game.Tests
                 Assert.Equal((h.Enemy, 0), (l.TargetUnit, l.ExtLogs[0].Value % per));
                 Assert.InRange(l.ExtLogs[0].Value / per, 1, burn.duration);
             });
+        }
+
+        [Fact]
+        public void Rule_Battle_ComboCountAndClashWindowStartAfresh()
+        {
+            // A combo skill whose roll fails starts its next choice at one combo, not where it stopped.
+            var s = ScriptableObject.CreateInstance<RoleSkill>();
+            (s.index, s.skillName, s.type, s.itemRarity, s.damageExpression) = (990100, "测试连击", SkillTypes.伤害, 1, "atk*1");
+            (s.comboMaxTime, s.comboRate, s.comboUp) = (3, 1, 2);
+            Data.PreloadSkill[s.index] = s;
+            try
+            {
+                var r = Fighter(1);
+                r.SkillIds.Add(s.index);
+                var u = new BattleUnit();
+                u.Load(r, 0);
+                var combo = u.BattleSkills.Single(b => b.BaseInfo == s);
+                for (int i = 0; i < 100 && u.CurSkill != combo; i++) u.PopSkill();
+                u.PopSkill();
+                Assert.Equal((combo, 2), (u.CurSkill, combo.CurComboTime));
+                s.comboRate = 0;
+                u.PopSkill();
+                for (int i = 0; i < 100 && u.CurSkill != combo; i++) u.PopSkill();
+                Assert.Equal((combo, 1), (u.CurSkill, combo.CurComboTime));
+            }
+            finally { Data.PreloadSkill.Remove(s.index); }
+
+            // 释放时间 (305) ×0.5 on both sides narrows the clash window to 0.05 in every fight, not further each time.
+            var window = typeof(BattleSystem).GetField("_collisionTime", BindingFlags.NonPublic | BindingFlags.Instance);
+            int slow = Times(305, 0.5f);
+            Fight(Fighter(3, slow), Fighter(3, slow));
+            Assert.Equal(0.05f, (float)window.GetValue(GlobalUI.Instance.BattleJs), 4);
+            Fight(Fighter(3, slow), Fighter(3, slow));
+            Assert.Equal(0.05f, (float)window.GetValue(GlobalUI.Instance.BattleJs), 4);
+        }
+
+        [Fact]
+        public void Rule_Battle_SeveralTermDamageExpressionUsesItsAttackFactor()
+        {
+            var s = ScriptableObject.CreateInstance<RoleSkill>();
+            (s.index, s.skillName, s.type, s.damageExpression) = (990101, "测试", SkillTypes.伤害, "道法属性*4 + 攻击*0.9");
+            Data.PreloadSkill[s.index] = s;
+            try
+            {
+                var u = new BattleUnit();
+                u.Load(Fighter(5), 0);
+                Assert.Equal(u.Atk * 0.9, BattleLogic.Instance.DamageExpression(u, new BattleSkill(s, u.Soul)), 3);
+                Run("call Tips ShowSkill 990101");
+                Assert.Equal("伤害：90%攻击伤害", Txt("Tips/Panel/Skill/Panel/Attr/Damage"));
+            }
+            finally { Data.PreloadSkill.Remove(s.index); }
         }
 
         [Fact]

@@ -172,9 +172,14 @@ public class ItemAndWorldTests : GameTest
         Run("click Equip/btnGive");
         Run(Pick);
         Assert.Equal((fox, 0), (hero.Pet, Items<Pet>(1001).Count));
-        EU.ShowPet(fox, hero);
+        var turtle = Items<Pet>(1002).Single();
+        EU.ShowPet(turtle);
+        Run("click Equip/btnGive");
+        Run(Pick);
+        Assert.Equal((turtle, fox), (hero.Pet, Items<Pet>(1001).Single())); // the pet it had goes back
+        EU.ShowPet(turtle, hero);
         Run("click Equip/btnTake");
-        Assert.Equal((null, fox), (hero.Pet, Items<Pet>(1001).Single()));
+        Assert.Equal((null, turtle), (hero.Pet, Items<Pet>(1002).Single()));
     }
 
     static string Use(ConsumableItem item)

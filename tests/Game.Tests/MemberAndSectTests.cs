@@ -250,6 +250,16 @@ namespace Game.Tests
             Run($"click {Sect(Player)}/btnChoose");
             Assert.Equal($"【{t.Name}】封闭山门（剩余5年），休养生息，无法进行突袭。", Alert);
             Assert.Equal(-10, t.Friendship);
+
+            // A vassal sent where nobody can defend takes the spoils, as its alert says.
+            foreach (var id in weak.MemberList) Data.RoleIndex[id].BattleStatus = 0;
+            int weakRes = Res(weak);
+            Run("call MenPaiList ShowListByType 查看");
+            Run($"click {Sect(weak)}/btnTuXi");
+            Run($"click {Sect(ally)}/btnChoose");
+            Assert.Equal($"【{weak.Name}】无人迎战，直接获得战利品", Alert);
+            Assert.Equal((5, 45, weakRes - 200), (weak.CloseTime, ally.Surrender, Res(weak))); // 20% of one store of 1000
+            Assert.Contains($"派遣【{ally.Name}】突袭了【{weak.Name}】,击破了门派防御，掠夺了", Logs());
         }
 
         [Fact]
@@ -512,6 +522,11 @@ namespace Game.Tests
             Run("call Relation ShowByType 1");
             Run("call Relation BtnYesClick");
             Assert.Equal("请选择男/女方", Alert);
+            // Partners chosen, then the master/pupil mode: the choices are dropped.
+            Run("click Relation/btnRole1");
+            Run($"click {Row(master)}/btnSelect");
+            Run("click Relation/btnRole2");
+            Run($"click {Row(pupil)}/btnSelect");
             Run("call Relation ShowByType 2");
             Assert.True(On("Relation/baiShiPanel"));
             Run("call Relation BtnYesClick");
@@ -520,7 +535,7 @@ namespace Game.Tests
             Run($"click {Row(master)}/btnSelect");
             Run("click Relation/btnRole2");
             Run($"click {Row(master)}/btnSelect");
-            Assert.Equal(("师傅/徒弟不能相同", "btnRole2"), (Alert, Txt("Relation/btnRole2/Text")));
+            Assert.Equal(("师傅/徒弟不能相同", "选择"), (Alert, Txt("Relation/btnRole2/Text")));
             Run("click Relation/btnRole2");
             Run($"click {Row(pupil)}/btnSelect");
             Run("call Relation BtnYesClick");

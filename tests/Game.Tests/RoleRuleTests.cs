@@ -99,6 +99,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Rule_PassiveSkill_WithoutItsElementKeepsSixTenthsOfTheBoost()
+        {
+            Start();
+            var r = Member(1);
+            (r.Lv, r.LingGen, r.SkillIds) = (20, new List<string> { "水" }, new List<int>());
+            double atk = r.GetAtk();
+            r.SkillIds.Add(4402); // 炎魔之心 (火): 攻击 ×1.12
+            Assert.InRange(r.GetAtk(), atk * 1.072 - 2, atk * 1.072 + 2); // 1 + 0.12 × 0.6
+            r.LingGen.Add("火");
+            Assert.InRange(r.GetAtk(), atk * 1.12 - 2, atk * 1.12 + 2);
+        }
+
+        [Fact]
         public void Rule_AptitudeCaps_OnPillUse()
         {
             Start();

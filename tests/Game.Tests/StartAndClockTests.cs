@@ -7,6 +7,7 @@ using Host;
 using Script.Common;
 using Script.Global;
 using Script.Model;
+using Script.OdinEditor.OdinAssets.Scripts.Character;
 using UnityEngine.UI;
 using Xunit;
 
@@ -252,6 +253,14 @@ namespace Game.Tests
             Months(12);
             Assert.Equal(9, Data.WorldLv);
             Assert.Equal(0, Data.MenPaiDic[1003].CloseTime);
+
+            // With nobody left in the eight sects the year still runs to its yearly save.
+            foreach (var r in Data.RoleIndex.Values) r.MenPaiId = MenPai.NoMenpaiID;
+            var save = Path.Combine(SaveDir, "xxSave.es3");
+            File.Delete(save);
+            Months(12);
+            Assert.True(File.Exists(save));
+            Assert.Equal(9, Data.WorldLv);
         }
 
         [Fact]
@@ -413,6 +422,12 @@ namespace Game.Tests
             Assert.Contains(Rows("Log"), r => r.Contains("【" + old.Name + "】仙逝了"));
             Assert.Equal((0, 30), (spouse.Lingqi, spouse.BreakRate));
 
+            // The widowed spouse dies in turn, and the rest of that year's step still runs.
+            (spouse.Age, spouse.MaxAge, Data.MenPaiDic[1003].CloseTime) = (90, 89, 3);
+            Months(24);
+            Assert.Contains(Rows("Log"), r => r.Contains("【" + spouse.Name + "】仙逝了"));
+            Assert.Equal(1, Data.MenPaiDic[1003].CloseTime);
+
             // A dying role whose life is extended in time is not taken the next year.
             var saved = AddMember(Player);
             (saved.Age, saved.MaxAge) = (80, 80);
@@ -503,6 +518,13 @@ namespace Game.Tests
             Assert.False(Shown("Tips/Panel"));
             Scene.Step(21);
             Assert.False(Shown("Tips"));
+
+            // A trait attribute that adds a percentage reads 增加.
+            var f = UnityEngine.ScriptableObject.CreateInstance<RoleFeature>();
+            f.StateRate = new List<StateRate>();
+            f.Attribute.Add(new ObjectAttribute { type = 101, operatorStr = OperatorStr.加百分比, value = 0.5f });
+            tips.ShowFeature(f);
+            Assert.Equal("攻击 增加50%\\n", Text("Tips/Panel/alert/des"));
         }
 
         [Fact]

@@ -280,6 +280,8 @@ namespace Script.Battle
             _teamDamage = new Dictionary<int, int>();
             skillLogs = new List<BattleSkillLog>();
             round = 0;
+            _collisionTime = 0.2f;
+            _collisionPauseTime = 2f;
             // Entries 1104 and 1103 must exist in PreloadSkill or the dictionary indexer throws
             // before the fight starts.
             hitback = new BattleSkill(Singleton<GlobalData>.Instance.PreloadSkill[1104], BattleSkill.ActionTypeNormal);
@@ -438,8 +440,8 @@ namespace Script.Battle
                 //生命值结算
                 int type = 0;
                 // Both mains at 0 HP or below is a draw (1), only the enemy down is a win (2), and
-                // only the player down is a loss (3). ProcessEnd can already have run from
-                // ActionSkill's round limit.
+                // only the player down is a loss (3). ProcessEnd does not run again when
+                // ActionSkill's round limit has already ended the fight.
                 if (_playerUnit.CurrentHp <= 0 && _enemyUnit.CurrentHp <= 0)
                 {
                     type = 1;
@@ -453,7 +455,7 @@ namespace Script.Battle
                     type = 3;
                 }
 
-                if (type != 0)
+                if (type != 0 && !isEnd)
                 {
                     ProcessEnd(type);
                 }
@@ -1214,6 +1216,7 @@ namespace Script.Battle
             _enemyUnit = bhLog.Enemy;
             SetRoleInfoUI(playerGo, _playerUnit);
             SetRoleInfoUI(enemyGo, _enemyUnit);
+            _battleLogic = Singleton<BattleLogic>.Instance;
             _battleLogic.RenderLogs(bhLog.SkillLogs, textBattleLog);
             SetRoleEndUI();
         }

@@ -180,6 +180,7 @@ namespace Script.Battle
             //随机技能
             var bs = list[Random.Range(0,list.Count)];
             bs.NewSkillLog();
+            bs.CurComboTime = 1;
             //检查技能CD
             if (bs.Cooldown != 0)
             {

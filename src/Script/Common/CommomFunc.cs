@@ -163,11 +163,11 @@ namespace Script.Common {
                                 case OperatorStr.乘:
                                     if (attr.value > 1)
                                     {
-                                        tmpValue *= eleRate;
+                                        tmpValue = 1 + (tmpValue - 1) * eleRate;
                                     }
                                     else
                                     {
-                                        tmpValue /= eleRate;
+                                        tmpValue = 1 + (tmpValue - 1) / eleRate;
                                     }
                                     value *= tmpValue;
                                     break;

@@ -213,7 +213,7 @@ namespace Script.Common
             Dictionary<OperatorStr, string> nameMap = new Dictionary<OperatorStr, string>();
             if (value > 0)
             {
-                nameMap[OperatorStr.加] = "增加";
+                nameMap[OperatorStr.加] = nameMap[OperatorStr.加百分比] = "增加";
                 if(value > 1)
                 {
                     nameMap[OperatorStr.乘] = "提升";
@@ -226,12 +226,13 @@ namespace Script.Common
             }
             else if (value < 0)
             {
-                nameMap[OperatorStr.加] = "减少";
+                nameMap[OperatorStr.乘] = "降低";
+                nameMap[OperatorStr.加] = nameMap[OperatorStr.加百分比] = "减少";
             }
             else
             {
                 nameMap[OperatorStr.乘] = "降低";
-                nameMap[OperatorStr.加] = "减少";
+                nameMap[OperatorStr.加] = nameMap[OperatorStr.加百分比] = "减少";
             }
             return nameMap[operatorStr];
         }

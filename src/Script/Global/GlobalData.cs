@@ -338,7 +338,7 @@ namespace Script.Global
                 }
             }
 
-            var newWorldLevel = total / count;
+            var newWorldLevel = count == 0 ? 0 : total / count;
             if (CommonInt[CommonIntWorldLevel] < newWorldLevel)
                 CommonInt[CommonIntWorldLevel] = newWorldLevel;
         }

@@ -60,7 +60,7 @@ namespace Script.Global
         public void SaveGame()
         {
             var s = createStruct();
-            if (s.MenPaiDic == null || (s.MenPaiDic != null && s.MenPaiDic.Count == 0))
+            if (s == null || s.MenPaiDic == null || (s.MenPaiDic != null && s.MenPaiDic.Count == 0))
             {
                 Debug.Log("门派数据为空，不保存");
                 return;

@@ -195,7 +195,7 @@ namespace Script.Model
                 rewardStr += GlobalData.Instance.RenderString(keySplit[0], rarity)+rateStr+"｜";
             }
 
-            rewardStr = rewardStr.Substring(0, rewardStr.Length - 1);
+            rewardStr = rewardStr.TrimEnd('｜');
             
             return rewardStr;
         }

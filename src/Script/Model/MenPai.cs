@@ -458,14 +458,13 @@ namespace Script.Model
             if (defCount == 0)
             {
                 GlobalUI.Instance.TipJs.ShowAlert($"【{targetMenPai.Name}】无人迎战，直接获得战利品", null, true);
-                return;
             }
             int atkIndex = 0;
             int defIndex = 0;
             var tuXiBattleList = new HistoryTypeLogs(HistoryTypeLogs.TypeMuti, new List<BattleHistoryLog>());
             int winTimes = 0; // 当前角色的胜场
             double continueMinBattleStatus = minBattleStatus - 0.2;
-            while (true)
+            while (defCount != 0)
             {
                 Role thisAttacker = attacker[atkIndex];
                 Role thisDefender = defender[defIndex];
@@ -561,7 +560,6 @@ namespace Script.Model
                     GlobalUI.Instance.TipJs.ShowAlert($"【{Name}】臣服度不足，无法派遣", null, true);
                     return;
                 }
-                ChangeSurrender(-5);
             }
             
 
@@ -577,6 +575,8 @@ namespace Script.Model
                 GlobalUI.Instance.TipJs.ShowAlert("无人可出战", null, true);
                 return;
             }
+            if (!IsPlayer())
+                ChangeSurrender(-5);
             int atkIndex = 0;
             string text = "";
             bool isWin = false;

@@ -26,6 +26,7 @@ namespace Script.Model
             if (!Singleton<GlobalData>.Instance.PreloadPet.ContainsKey(id))
             {
                 Singleton<GlobalUI>.Instance.ShowError("宠物异常：" + id);
+                return;
             }
 
             ItemId = id;

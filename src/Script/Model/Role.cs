@@ -362,7 +362,7 @@ namespace Script.Model
                 QiYun += (int)value;
                 if (QiYun < -4) QiYun = -4;
                 if (QiYun > 5) QiYun = 4;
-                else if (QiYun > 4) QiYun = 3;
+                else if (QiYun > 4) QiYun = 4;
             }
         }
 
@@ -620,8 +620,9 @@ namespace Script.Model
             featureList.Shuffle();
             foreach (var i in featureList)
             {
-                if (FeatureIds.Count == MaxFeatureCount) return;
-                FeatureIds.Add(i);
+                if (FeatureIds.Count >= MaxFeatureCount) return;
+                if (!FeatureIds.Contains(i))
+                    FeatureIds.Add(i);
             }
         }
 
@@ -848,9 +849,8 @@ namespace Script.Model
             {
                 Singleton<GlobalUI>.Instance.ShowMainLog(MainLogType.人际,
                     "【" + Name + "】<color=red>仙逝了</color>");
-                if (GetRelationById(Spouse) != null)
+                if (GetRelationById(Spouse) != null && Singleton<GlobalData>.Instance.RoleIndex.TryGetValue(Spouse, out var spouse))
                 {
-                    var spouse = Singleton<GlobalData>.Instance.RoleIndex[Spouse];
                     spouse.Lingqi = 0;
                     if (spouse.BreakRate > 50)
                         spouse.UpBreakRate(-50);
@@ -995,8 +995,8 @@ namespace Script.Model
             {
                 if (!attrUps.ContainsKey(element.type))
                     if (element.operatorStr == OperatorStr.乘)
-                        attrUps[element.type].Value = 1;
-                    else if (element.operatorStr == OperatorStr.加) attrUps[element.type].Value = 0;
+                        attrUps[element.type] = new AttrUp { Id = element.type, Value = 1 };
+                    else if (element.operatorStr == OperatorStr.加) attrUps[element.type] = new AttrUp { Id = element.type, Value = 0 };
 
                 switch (element.operatorStr)
                 {

@@ -119,7 +119,8 @@ namespace Script.UI
             panel.Find("des").GetComponent<Text>().text = "获得新特性【" + GlobalData.Instance.RenderString(newFeature.featureName, newFeature.ItemRarity) + "】\n选择替换特性";
             panel.gameObject.SetActive(true);
             // Fills Btn1 to Btn3 with at most the role's first three traits, so a role with two
-            // traits fills only Btn1 and Btn2.
+            // traits fills only Btn1 and Btn2 and Btn3 is hidden.
+            for (int i = 0; i < 3; i++) panel.Find("Panel/Btn" + (i + 1)).gameObject.SetActive(i < role.FeatureIds.Count);
             for (int i = 0; i < 3 && i < role.FeatureIds.Count; i++) {
                 // The for loop shares one i across iterations, so each listener needs its own
                 // copy; without it, every button would report the final value.

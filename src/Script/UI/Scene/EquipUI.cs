@@ -412,6 +412,12 @@ namespace Script.UI.Scene
                     break;
                 case ItemType.宠物:
                 {
+                    if (myRole.Pet != null)
+                    {
+                        //交换时把原宠物放回仓库
+                        Singleton<GlobalUI>.Instance.StoreHouseJs.AddItem(myRole.Pet);
+                    }
+
                     myRole.Pet = (Pet)_item;
                     Singleton<GlobalUI>.Instance.StoreHouseJs.ReduceItem(_item);
                 }

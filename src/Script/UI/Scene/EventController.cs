@@ -634,6 +634,7 @@ namespace Script.UI.Scene
                         // 检查是否重复
                         if (_role.CheckRepeat(skillIndex))
                         {
+                            des = "【" + _role.Name + "】已掌握法术" + GlobalData.Instance.RenderString(data.skillName, data.itemRarity) + "，无法再次领悟";
                             break;
                         }
                         // 检查是方有法术位

@@ -66,6 +66,7 @@ namespace Script.UI.Scene
                 textItemName.text = "无";
                 textRate.text = "(0%)";
                 textSuccessRate.text = $"成功率：-";
+                slider.value = 0;
             }
 
             textLianQiCount.text = "剩余数量：" + GlobalData.Instance.CommonSave.LianDanList.Count;

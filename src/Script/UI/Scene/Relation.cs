@@ -17,6 +17,8 @@ namespace Script.UI.Scene
         private Role role2;
         public void ShowByType(int type)
         {
+            if (type != _type)
+                Reset();
             _type = type;
             jieJunPanel.gameObject.SetActive(false);
             baiShiPanel.gameObject.SetActive(false);
@@ -124,6 +126,8 @@ namespace Script.UI.Scene
                 return;
             }
 
+            if (GlobalData.Instance.RoleIndex.TryGetValue(role2.Master, out var oldMaster))
+                oldMaster.Pupils.Remove(role2.RoleId);
             role1.Pupils.Add(role2.RoleId);
             role2.Master = role1.RoleId;
             
@@ -139,6 +143,10 @@ namespace Script.UI.Scene
                 return;
             }
 
+            if (GlobalData.Instance.RoleIndex.TryGetValue(role1.Spouse, out var oldSpouse1) && oldSpouse1.Spouse == role1.RoleId)
+                oldSpouse1.Spouse = 0;
+            if (GlobalData.Instance.RoleIndex.TryGetValue(role2.Spouse, out var oldSpouse2) && oldSpouse2.Spouse == role2.RoleId)
+                oldSpouse2.Spouse = 0;
             role1.Spouse = role2.RoleId;
             role2.Spouse = role1.RoleId;
             GlobalUI.Instance.TipJs.ShowAlert("成功结为道侣");

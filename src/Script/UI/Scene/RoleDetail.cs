@@ -213,6 +213,7 @@ namespace Script.UI.Scene
                     texingList[texingCount].gameObject.SetActive(true);
                     texingList[texingCount].GetComponentInChildren<Text>().text =
                         GlobalData.Instance.RenderString(conf.featureName, conf.ItemRarity);
+                    texingList[texingCount].GetComponent<Button>().onClick.RemoveAllListeners();
                     texingList[texingCount].GetComponent<Button>().onClick.AddListener(() =>
                     {
                         GlobalUI.Instance.TipJs.ShowFeature(conf);

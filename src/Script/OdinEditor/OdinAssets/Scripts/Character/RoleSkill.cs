@@ -58,7 +58,7 @@ namespace Script.OdinEditor.OdinAssets.Scripts.Character
             }
             else
             {
-                damageStr = (double.Parse(parts[1]) * 100f).ToString() + "%" + damageStr;
+                damageStr = (double.Parse(parts[parts.Length - 1]) * 100f).ToString() + "%" + damageStr;
             }
             return damageStr;
         }
