@@ -849,7 +849,7 @@ namespace Script.Model
             {
                 Singleton<GlobalUI>.Instance.ShowMainLog(MainLogType.人际,
                     "【" + Name + "】<color=red>仙逝了</color>");
-                if (GetRelationById(Spouse) != null && Singleton<GlobalData>.Instance.RoleIndex.TryGetValue(Spouse, out var spouse))
+                if (Spouse != 0 && Singleton<GlobalData>.Instance.RoleIndex.TryGetValue(Spouse, out var spouse))
                 {
                     spouse.Lingqi = 0;
                     if (spouse.BreakRate > 50)
