@@ -118,7 +118,7 @@ namespace Script.Battle
         private void SetupBattle()
         {
             Reload();
-            _battleLogic = Singleton<BattleLogic>.Instance;
+            _battleLogic = BattleLogic.Instance;
             // Mains are added to _allUnit before any pet, so within a pass they are scanned before
             // their pets.
             _playerUnit.Load(_player, TeamPlayer);
@@ -284,8 +284,8 @@ namespace Script.Battle
             _collisionPauseTime = 2f;
             // Entries 1104 and 1103 must exist in PreloadSkill or the dictionary indexer throws
             // before the fight starts.
-            hitback = new BattleSkill(Singleton<GlobalData>.Instance.PreloadSkill[1104], BattleSkill.ActionTypeNormal);
-            selfBoom = new BattleSkill(Singleton<GlobalData>.Instance.PreloadSkill[1103], BattleSkill.ActionTypeNormal);
+            hitback = new BattleSkill(GlobalData.Instance.PreloadSkill[1104], BattleSkill.ActionTypeNormal);
+            selfBoom = new BattleSkill(GlobalData.Instance.PreloadSkill[1103], BattleSkill.ActionTypeNormal);
         }
 
         /// <summary>
@@ -1029,7 +1029,7 @@ namespace Script.Battle
             }
             else
             {
-                var data = Singleton<GlobalData>.Instance.PreloadRole[iPlayer];
+                var data = GlobalData.Instance.PreloadRole[iPlayer];
                 if (data.grade == 0)
                 {
                     data.grade = 0;
@@ -1046,7 +1046,7 @@ namespace Script.Battle
             }
             else
             {
-                var data = Singleton<GlobalData>.Instance.PreloadRole[iEnemy];
+                var data = GlobalData.Instance.PreloadRole[iEnemy];
                 if (data.grade == 0)
                 {
                     data.grade = 0;
@@ -1158,9 +1158,9 @@ namespace Script.Battle
             foreach (int featureId in unit.Soul.FeatureIds)
             {
                 go.transform.Find("Skill/PanelFeature/Panel/Feature" + index).gameObject.SetActive(true);
-                RoleFeature feature = Singleton<GlobalData>.Instance.PreloadFeature[featureId];
+                RoleFeature feature = GlobalData.Instance.PreloadFeature[featureId];
                 go.transform.Find("Skill/PanelFeature/Panel/Feature" + index).GetComponent<Text>().text =
-                    Singleton<GlobalData>.Instance.RenderString(feature.featureName,
+                    GlobalData.Instance.RenderString(feature.featureName,
                         feature.ItemRarity);
                 index++;
             }
@@ -1175,9 +1175,9 @@ namespace Script.Battle
             foreach (int skillId in unit.Soul.SkillIds)
             {
                 go.transform.Find("Skill/PanelSkill/Panel/Skill" + index1).gameObject.SetActive(true);
-                RoleSkill skill = Singleton<GlobalData>.Instance.PreloadSkill[skillId];
+                RoleSkill skill = GlobalData.Instance.PreloadSkill[skillId];
                 go.transform.Find("Skill/PanelSkill/Panel/Skill" + index1).GetComponent<Text>().text =
-                    Singleton<GlobalData>.Instance.RenderString(skill.skillName,
+                    GlobalData.Instance.RenderString(skill.skillName,
                         skill.itemRarity);
                 index1++;
             }
@@ -1201,7 +1201,7 @@ namespace Script.Battle
             }
             else
             {
-                Singleton<GlobalUI>.Instance.MutiBattleListJs.ShowList(htLogs.Logs);
+                GlobalUI.Instance.MutiBattleListJs.ShowList(htLogs.Logs);
             }
         }
 
@@ -1216,7 +1216,7 @@ namespace Script.Battle
             _enemyUnit = bhLog.Enemy;
             SetRoleInfoUI(playerGo, _playerUnit);
             SetRoleInfoUI(enemyGo, _enemyUnit);
-            _battleLogic = Singleton<BattleLogic>.Instance;
+            _battleLogic = BattleLogic.Instance;
             _battleLogic.RenderLogs(bhLog.SkillLogs, textBattleLog);
             SetRoleEndUI();
         }
@@ -1227,10 +1227,10 @@ namespace Script.Battle
         /// </summary>
         private void OnEnable()
         {
-            if (!Singleton<GlobalData>.Instance.BattleListIsOpen)
+            if (!GlobalData.Instance.BattleListIsOpen)
             {
-                Singleton<GlobalData>.Instance.BeforeTimeStatus = Singleton<GlobalData>.Instance.StopTime;
-                Singleton<GlobalData>.Instance.StopTime = true;
+                GlobalData.Instance.BeforeTimeStatus = GlobalData.Instance.StopTime;
+                GlobalData.Instance.StopTime = true;
             }
         }
 
@@ -1240,9 +1240,9 @@ namespace Script.Battle
         /// </summary>
         private void OnDisable()
         {
-            if (!Singleton<GlobalData>.Instance.BattleListIsOpen)
+            if (!GlobalData.Instance.BattleListIsOpen)
             {
-                Singleton<GlobalData>.Instance.StopTime = Singleton<GlobalData>.Instance.BeforeTimeStatus;
+                GlobalData.Instance.StopTime = GlobalData.Instance.BeforeTimeStatus;
             }
         }
 
@@ -1253,11 +1253,11 @@ namespace Script.Battle
         {
             if (type == 1)
             {
-                Singleton<GlobalUI>.Instance.RoleDetailJs.ShowRoleDetail(_playerUnit.Soul);
+                GlobalUI.Instance.RoleDetailJs.ShowRoleDetail(_playerUnit.Soul);
             }
             else
             {
-                Singleton<GlobalUI>.Instance.RoleDetailJs.ShowRoleDetail(_enemyUnit.Soul);
+                GlobalUI.Instance.RoleDetailJs.ShowRoleDetail(_enemyUnit.Soul);
             }
         }
     }

@@ -41,7 +41,7 @@ namespace Script.Global
 
         public void ShowMainLog(MainLogType type, string info)
         {
-            Singleton<GlobalUI>.Instance.LogScrollerJs.AddNewRow(new LogData()
+            GlobalUI.Instance.LogScrollerJs.AddNewRow(new LogData()
             {
                 LogType = type,
                 Log = info
@@ -49,7 +49,7 @@ namespace Script.Global
         }
         public void ShowMainLog(LogData log)
         {
-            Singleton<GlobalUI>.Instance.LogScrollerJs.AddNewRow(log);
+            GlobalUI.Instance.LogScrollerJs.AddNewRow(log);
         }
     }
 }

@@ -23,9 +23,9 @@ namespace Script.Model
 
         public void Load(int id, int rarity = 1)
         {
-            if (!Singleton<GlobalData>.Instance.PreloadPet.ContainsKey(id))
+            if (!GlobalData.Instance.PreloadPet.ContainsKey(id))
             {
-                Singleton<GlobalUI>.Instance.ShowError("宠物异常：" + id);
+                GlobalUI.Instance.ShowError("宠物异常：" + id);
                 return;
             }
 
@@ -36,7 +36,7 @@ namespace Script.Model
                 _itemRarity = 1;
             }
 
-            var bs = Singleton<GlobalData>.Instance.PreloadPet[ItemId];
+            var bs = GlobalData.Instance.PreloadPet[ItemId];
             ItemName = bs.petName;
             ItemType = ItemType.宠物;
             Des = bs.description;
@@ -44,12 +44,12 @@ namespace Script.Model
 
         public RolePetData Info()
         {
-            return Singleton<GlobalData>.Instance.PreloadPet[ItemId];
+            return GlobalData.Instance.PreloadPet[ItemId];
         }
 
         private List<RoleFeature> GetFeatures()
         {
-            var info = Singleton<GlobalData>.Instance.PreloadPet[ItemId];
+            var info = GlobalData.Instance.PreloadPet[ItemId];
 
             var features = new List<RoleFeature>();
 
@@ -63,7 +63,7 @@ namespace Script.Model
 
         private List<RoleFeature> GetExtFeatures()
         {
-            var info = Singleton<GlobalData>.Instance.PreloadPet[ItemId];
+            var info = GlobalData.Instance.PreloadPet[ItemId];
 
             var features = new List<RoleFeature>();
 
@@ -77,7 +77,7 @@ namespace Script.Model
 
         private List<RoleSkill> GetSkills()
         {
-            var info = Singleton<GlobalData>.Instance.PreloadPet[ItemId];
+            var info = GlobalData.Instance.PreloadPet[ItemId];
 
             var features = new List<RoleSkill>();
 
@@ -93,7 +93,7 @@ namespace Script.Model
         public bool UpGrade()
         {
             var cons = new List<ItemBase>();
-            foreach (var h in Singleton<GlobalData>.Instance.ItemList)
+            foreach (var h in GlobalData.Instance.ItemList)
             {
                 if (h == this) continue;
                 if (h.ItemType != ItemType.宠物) continue;
@@ -105,14 +105,14 @@ namespace Script.Model
 
             if (cons.Count < 2)
             {
-                Singleton<GlobalUI>.Instance.MainJs.ShowToast("没有足够的宠物进行升级");
+                GlobalUI.Instance.MainJs.ShowToast("没有足够的宠物进行升级");
                 return false;
             }
 
 
             foreach (var con in cons)
             {
-                Singleton<GlobalUI>.Instance.StoreHouseJs.ReduceItem(con, 1);
+                GlobalUI.Instance.StoreHouseJs.ReduceItem(con, 1);
             }
 
             _itemRarity++;

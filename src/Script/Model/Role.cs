@@ -120,20 +120,20 @@ namespace Script.Model
             get { return _menPaiId; }
             set
             {
-                if (Singleton<GlobalData>.Instance.MenPaiDic == null)
+                if (GlobalData.Instance.MenPaiDic == null)
                 {
                     _menPaiId = value;
                     return;
                 }
 
-                if (Singleton<GlobalData>.Instance.MenPaiDic.ContainsKey(_menPaiId))
+                if (GlobalData.Instance.MenPaiDic.ContainsKey(_menPaiId))
                 {
-                    var mp = Singleton<GlobalData>.Instance.MenPaiDic[_menPaiId];
+                    var mp = GlobalData.Instance.MenPaiDic[_menPaiId];
                     if (mp.MemberList.Contains(RoleId)) mp.MemberList.Remove(RoleId);
                 }
 
                 _menPaiId = value;
-                if (value != MenPai.NoMenpaiID) Singleton<GlobalData>.Instance.MenPaiDic[_menPaiId].MemberList.Add(RoleId);
+                if (value != MenPai.NoMenpaiID) GlobalData.Instance.MenPaiDic[_menPaiId].MemberList.Add(RoleId);
             }
         }
 
@@ -227,7 +227,7 @@ namespace Script.Model
             _maxAge = 50 + Random.Range(1, 10);
             _age = 18 + Random.Range(1, 7);
             Gender = Random.Range(0, 2);
-            Name = Singleton<Tool>.Instance.getRandName(Gender);
+            Name = Tool.Instance.getRandName(Gender);
         }
 
         public void CalZhanLi()
@@ -237,7 +237,7 @@ namespace Script.Model
             double skillRate = 1;
             foreach (var skillId in SkillIds)
             {
-                var skill = Singleton<GlobalData>.Instance.PreloadSkill[skillId];
+                var skill = GlobalData.Instance.PreloadSkill[skillId];
                 if (!dic.ContainsKey(skill.itemRarity))
                 {
                     skillRate *= (skill.itemRarity - 1) * 0.065 + 1;
@@ -252,10 +252,10 @@ namespace Script.Model
 
             foreach (var featureId in FeatureIds)
             {
-                if (!Singleton<GlobalData>.Instance.PreloadFeature.ContainsKey(featureId))
+                if (!GlobalData.Instance.PreloadFeature.ContainsKey(featureId))
                 {
                     var str = "";
-                    foreach (var feature in Singleton<GlobalData>.Instance.PreloadFeature)
+                    foreach (var feature in GlobalData.Instance.PreloadFeature)
                     {
                         str += feature.Key + ",";
                     }
@@ -263,7 +263,7 @@ namespace Script.Model
                     Debug.LogError("特性错误：" + featureId);
                 }
 
-                var rf = Singleton<GlobalData>.Instance.PreloadFeature[featureId];
+                var rf = GlobalData.Instance.PreloadFeature[featureId];
                 skillRate *= (rf.ItemRarity - 1) * 0.065 + 1;
 
                 if (rf.ItemRarity == 6)
@@ -293,12 +293,12 @@ namespace Script.Model
                 skillRate *= (Pet.ItemRarity - 1) * 0.075 + 1;
             }
 
-            if (XueMaiId != 0 && Singleton<GlobalData>.Instance.PreloadFeature.TryGetValue(XueMaiId, out var xuemai))
+            if (XueMaiId != 0 && GlobalData.Instance.PreloadFeature.TryGetValue(XueMaiId, out var xuemai))
             {
                 skillRate *= (xuemai.ItemRarity - 1) * 0.075 + 1;
             }
 
-            if (GongFaId != 0 && Singleton<GlobalData>.Instance.PreloadFeature.TryGetValue(GongFaId, out var gongfa))
+            if (GongFaId != 0 && GlobalData.Instance.PreloadFeature.TryGetValue(GongFaId, out var gongfa))
             {
                 skillRate *= (gongfa.ItemRarity - 1) * 0.075 + 1;
             }
@@ -320,7 +320,7 @@ namespace Script.Model
                 GenerateRandom(lv);
             else
                 GenerateRandomByTemplate(index, lv);
-            Singleton<GlobalData>.Instance.AddRole(this);
+            GlobalData.Instance.AddRole(this);
         }
 
         public void GenerateRandom(int lv)
@@ -333,7 +333,7 @@ namespace Script.Model
 
             Gender = Random.Range(0, 2);
 
-            Name = Singleton<Tool>.Instance.getRandName(Gender);
+            Name = Tool.Instance.getRandName(Gender);
 
             GenerateImageId();
 
@@ -425,14 +425,14 @@ namespace Script.Model
                 return;
             }
 
-            if (!Singleton<GlobalData>.Instance.PreloadRole.ContainsKey(index))
+            if (!GlobalData.Instance.PreloadRole.ContainsKey(index))
             {
                 Debug.Log("加载人物错误");
                 GenerateRandom(lv);
                 return;
             }
 
-            Load(Singleton<GlobalData>.Instance.PreloadRole[index]);
+            Load(GlobalData.Instance.PreloadRole[index]);
             if (lv != 0)
                 _lv = lv;
 
@@ -444,7 +444,7 @@ namespace Script.Model
                 _lv = 1;
 
             if (Name == "")
-                Name = Singleton<Tool>.Instance.getRandName(Gender);
+                Name = Tool.Instance.getRandName(Gender);
 
             if (ImgId == 0)
                 GenerateImageId();
@@ -478,9 +478,9 @@ namespace Script.Model
             if (CheckCanLearn(id))
             {
                 SkillIds.Add(id);
-                var skill = Singleton<GlobalData>.Instance.PreloadSkill[id];
-                Singleton<GlobalUI>.Instance.TipJs.ShowAlert(
-                    "【" + Name + "】学会了【" + Singleton<GlobalData>.Instance.RenderString(skill.skillName,
+                var skill = GlobalData.Instance.PreloadSkill[id];
+                GlobalUI.Instance.TipJs.ShowAlert(
+                    "【" + Name + "】学会了【" + GlobalData.Instance.RenderString(skill.skillName,
                         skill.itemRarity) +
                     "】");
 
@@ -504,7 +504,7 @@ namespace Script.Model
         {
             if (SkillIds.Contains(index))
             {
-                Singleton<GlobalUI>.Instance.TipJs.ShowAlert("【" + Name + "】已经掌握了该技能，不能重复学习");
+                GlobalUI.Instance.TipJs.ShowAlert("【" + Name + "】已经掌握了该技能，不能重复学习");
                 return true;
             }
 
@@ -515,7 +515,7 @@ namespace Script.Model
         {
             if (SkillIds.Count >= SkillCount)
             {
-                Singleton<GlobalUI>.Instance.TipJs.ShowAlert("已掌握" + SkillIds.Count + "个法术，无法继续学习");
+                GlobalUI.Instance.TipJs.ShowAlert("已掌握" + SkillIds.Count + "个法术，无法继续学习");
                 return false;
             }
 
@@ -530,7 +530,7 @@ namespace Script.Model
             var l2 = lv * 3.5f / (SkillIds.Count + 1);
             var l3 = (double)lv / 2.5;
             var l4 = (double)lv / 50;
-            if (Singleton<GlobalData>.Instance.CommonInt["month"] < 120) l4 = 0;
+            if (GlobalData.Instance.CommonInt["month"] < 120) l4 = 0;
             var r = Random.Range(0, 100f);
             var sl = 0;
             if (r <= l4)
@@ -544,7 +544,7 @@ namespace Script.Model
             if (sl != 0)
             {
                 var learnList = new List<RoleSkill>();
-                foreach (var s in Singleton<GlobalData>.Instance.PreloadSkill)
+                foreach (var s in GlobalData.Instance.PreloadSkill)
                 {
                     if (!s.Value.canGet) continue;
                     if (LingGen.Contains(s.Value.element.ToString()) || s.Value.element == SkillElement.顿悟)
@@ -557,13 +557,13 @@ namespace Script.Model
                 SkillIds.Add(index);
                 if (IsPlayer())
                 {
-                    skill = Singleton<GlobalData>.Instance.PreloadSkill[index];
-                    var str = Singleton<GlobalData>.Instance
+                    skill = GlobalData.Instance.PreloadSkill[index];
+                    var str = GlobalData.Instance
                         .RenderString(skill.skillName, skill.itemRarity);
                     if (showLog)
                     {
                         var text = "【" + Name + "】 领悟了法术 " + str;
-                        Singleton<GlobalUI>.Instance.ShowMainLog(MainLogType.修炼, text);
+                        GlobalUI.Instance.ShowMainLog(MainLogType.修炼, text);
                     }
                 }
             }
@@ -607,12 +607,12 @@ namespace Script.Model
         public void GenerateFeatures(int rarity = 0)
         {
             var featureList = new List<int>();
-            foreach (var pair in Singleton<GlobalData>.Instance.PreloadFeature)
+            foreach (var pair in GlobalData.Instance.PreloadFeature)
             {
                 var item = pair.Value;
                 if (!item.canGet || item.ItemRarity <= rarity) continue;
                 if (item.ItemRarity <= 4 ||
-                    (Singleton<GlobalData>.Instance.CommonInt["month"] >= 120 &&
+                    (GlobalData.Instance.CommonInt["month"] >= 120 &&
                      !(Random.Range(0f, 1f) < 0.95)))
                     featureList.Add(pair.Key);
             }
@@ -628,18 +628,18 @@ namespace Script.Model
 
         public void GenerateGongFa()
         {
-            _gongFaId = Singleton<GlobalData>.Instance.GetMenPaiById(MenPaiId).GetGongFa();
+            _gongFaId = GlobalData.Instance.GetMenPaiById(MenPaiId).GetGongFa();
         }
 
         public void GetFeatureById(int id)
         {
-            var rf = Singleton<GlobalData>.Instance.PreloadFeature[id];
+            var rf = GlobalData.Instance.PreloadFeature[id];
             if (FeatureIds.Count < 3)
                 FeatureIds.Add(id);
             else
                 FeatureIds[Random.Range(0, MaxFeatureCount)] = id;
-            Singleton<GlobalUI>.Instance.TipJs.ShowAlert("【" + Name + "】获得了【" +
-                                                         Singleton<GlobalData>.Instance.RenderString(rf.featureName,
+            GlobalUI.Instance.TipJs.ShowAlert("【" + Name + "】获得了【" +
+                                                         GlobalData.Instance.RenderString(rf.featureName,
                                                              rf.ItemRarity) + "】特性");
         }
 
@@ -724,7 +724,7 @@ namespace Script.Model
             var t = 0;
             var mainLv = GetMainLv(_lv);
             for (var i = 0; i < mainLv; i++)
-                t += Singleton<GlobalData>.Instance.MaxYear[i];
+                t += GlobalData.Instance.MaxYear[i];
             return 50 + Random.Range(1, 10) + t * 2;
         }
 
@@ -762,7 +762,7 @@ namespace Script.Model
                 secLv = (lv - 1) % 4;
             }
 
-            return Singleton<GlobalData>.Instance.RenderString(MainLvInfo[mainLv] + SecLvInfo[secLv], mainLv);
+            return GlobalData.Instance.RenderString(MainLvInfo[mainLv] + SecLvInfo[secLv], mainLv);
         }
 
         public static int GetMainLv(int lv)
@@ -806,7 +806,7 @@ namespace Script.Model
         public void XiuLian()
         {
             if (GongFaId == 0) return;
-            if (_lingqi > Singleton<GlobalData>.Instance.GetMaxLingQi(_lv))
+            if (_lingqi > GlobalData.Instance.GetMaxLingQi(_lv))
             {
                 TryBreak();
                 return;
@@ -824,7 +824,7 @@ namespace Script.Model
                 {
                     _dying++;
                     if (IsPlayer())
-                        Singleton<GlobalUI>.Instance.ShowMainLog(MainLogType.警告,
+                        GlobalUI.Instance.ShowMainLog(MainLogType.警告,
                             "【" + Name + "】<color=red>已经命悬一线，请尽快治疗</color>");
                 }
                 else
@@ -840,16 +840,16 @@ namespace Script.Model
 
         public void Die()
         {
-            if (Singleton<GlobalData>.Instance.NewRoleList.Contains(this))
-                Singleton<GlobalData>.Instance.NewRoleList.Remove(this);
-            Singleton<GlobalData>.Instance.RoleIndex.Remove(RoleId);
+            if (GlobalData.Instance.NewRoleList.Contains(this))
+                GlobalData.Instance.NewRoleList.Remove(this);
+            GlobalData.Instance.RoleIndex.Remove(RoleId);
             if (MenPaiId != MenPai.NoMenpaiID && MenPaiId != 0)
-                Singleton<GlobalData>.Instance.MenPaiDic[MenPaiId].MemberList.Remove(RoleId);
+                GlobalData.Instance.MenPaiDic[MenPaiId].MemberList.Remove(RoleId);
             if (IsPlayer())
             {
-                Singleton<GlobalUI>.Instance.ShowMainLog(MainLogType.人际,
+                GlobalUI.Instance.ShowMainLog(MainLogType.人际,
                     "【" + Name + "】<color=red>仙逝了</color>");
-                if (Spouse != 0 && Singleton<GlobalData>.Instance.RoleIndex.TryGetValue(Spouse, out var spouse))
+                if (Spouse != 0 && GlobalData.Instance.RoleIndex.TryGetValue(Spouse, out var spouse))
                 {
                     spouse.Lingqi = 0;
                     if (spouse.BreakRate > 50)
@@ -857,7 +857,7 @@ namespace Script.Model
                     else
                         spouse.UpBreakRate(-spouse.BreakRate);
 
-                    Singleton<GlobalUI>.Instance.ShowMainLog(MainLogType.人际,
+                    GlobalUI.Instance.ShowMainLog(MainLogType.人际,
                         "【" + spouse.Name + "】因配偶离世，伤心欲绝，损失所有灵气和50%突破率");
                 }
             }
@@ -889,7 +889,7 @@ namespace Script.Model
                 _breakRate += 2;
 
                 var text = "【" + Name + "】 突破失败，损失" + (temp - _lingqi) + "灵气，突破率增加2%";
-                Singleton<GlobalUI>.Instance.ShowMainLog(
+                GlobalUI.Instance.ShowMainLog(
                     MainLogType.修炼, text);
             }
         }
@@ -900,19 +900,19 @@ namespace Script.Model
             _lv++;
             if (_lv % 4 == 0)
             {
-                _maxAge += Singleton<GlobalData>.Instance.MaxYear[GetMainLv(_lv)];
+                _maxAge += GlobalData.Instance.MaxYear[GetMainLv(_lv)];
                 _breakRate = (int)(CommonFuc.SetBaseAttrUp(208, 0.05f, this) * 100);
             }
             else
             {
-                _maxAge += Singleton<GlobalData>.Instance.MaxYear[GetMainLv(_lv)] / 4;
+                _maxAge += GlobalData.Instance.MaxYear[GetMainLv(_lv)] / 4;
                 _breakRate = (int)(CommonFuc.SetBaseAttrUp(208, 0.9f, this) * 100);
             }
 
             if (IsPlayer())
             {
                 var text = "【" + Name + "】 成功突破到" + GetRenderLvText(_lv);
-                Singleton<GlobalUI>.Instance.ShowMainLog(
+                GlobalUI.Instance.ShowMainLog(
                     MainLogType.修炼, text);
             }
 
@@ -922,12 +922,12 @@ namespace Script.Model
 
         public bool CanBreak()
         {
-            return _lv < MaxLv && _lv < Singleton<GlobalData>.Instance.CommonSave.LvLimit;
+            return _lv < MaxLv && _lv < GlobalData.Instance.CommonSave.LvLimit;
         }
 
         public bool IsPlayer()
         {
-            return MenPaiId == Singleton<GlobalData>.Instance.PlayerMenPaiId;
+            return MenPaiId == GlobalData.Instance.PlayerMenPaiId;
         }
 
         public void ChangeBreak(int v)
@@ -964,13 +964,13 @@ namespace Script.Model
             if (FeatureIds.Count != 0)
                 foreach (var f in FeatureIds)
                 {
-                    if (!Singleton<GlobalData>.Instance.PreloadFeature.ContainsKey(f))
+                    if (!GlobalData.Instance.PreloadFeature.ContainsKey(f))
                     {
-                        Singleton<GlobalUI>.Instance.ShowError("特性异常：" + Convert.ToString(f));
+                        GlobalUI.Instance.ShowError("特性异常：" + Convert.ToString(f));
                     }
                     else
                     {
-                        var rf = Singleton<GlobalData>.Instance.PreloadFeature[f];
+                        var rf = GlobalData.Instance.PreloadFeature[f];
                         dic = SetAttributeDic(dic, rf.Attribute);
                     }
                 }
@@ -1049,7 +1049,7 @@ namespace Script.Model
             {
                 var weapon = new Equip();
                 var quality = rd.weaponQuality;
-                weapon.Load(Singleton<GlobalData>.Instance.PreloadEquip[rd.weaponId], quality);
+                weapon.Load(GlobalData.Instance.PreloadEquip[rd.weaponId], quality);
                 Weapon = weapon;
             }
 
@@ -1057,7 +1057,7 @@ namespace Script.Model
             {
                 var armor = new Equip();
                 var quality = rd.armorQuality;
-                armor.Load(Singleton<GlobalData>.Instance.PreloadEquip[rd.armorId], quality);
+                armor.Load(GlobalData.Instance.PreloadEquip[rd.armorId], quality);
                 Armor = armor;
             }
 
@@ -1065,7 +1065,7 @@ namespace Script.Model
             {
                 var faBao = new Equip();
                 var quality = rd.faBaoQuality;
-                faBao.Load(Singleton<GlobalData>.Instance.PreloadEquip[rd.faBaoId], quality);
+                faBao.Load(GlobalData.Instance.PreloadEquip[rd.faBaoId], quality);
                 FaBao = faBao;
             }
 
@@ -1074,7 +1074,7 @@ namespace Script.Model
 
         public void Load(Pet pet)
         {
-            var petData = Singleton<GlobalData>.Instance.PreloadPet[pet.ItemId];
+            var petData = GlobalData.Instance.PreloadPet[pet.ItemId];
             Name = petData.petName;
 
             foreach (var element in petData.lingGen)
@@ -1090,10 +1090,10 @@ namespace Script.Model
             var dic = new Dictionary<RoleState, float>();
             foreach (var skillId in SkillIds)
             {
-                if (!Singleton<GlobalData>.Instance.PreloadSkill.ContainsKey(skillId))
-                    Singleton<GlobalUI>.Instance.ShowError("技能不存在：" + skillId);
+                if (!GlobalData.Instance.PreloadSkill.ContainsKey(skillId))
+                    GlobalUI.Instance.ShowError("技能不存在：" + skillId);
 
-                var sk = Singleton<GlobalData>.Instance.PreloadSkill[skillId];
+                var sk = GlobalData.Instance.PreloadSkill[skillId];
                 if (sk.type == SkillTypes.被动)
                 {
                     var skillStates = sk.stateRate.Where(sr => sr.isResistance == isResistance && sr.isBack == isBack);
@@ -1115,10 +1115,10 @@ namespace Script.Model
             if (FeatureIds.Count != 0)
                 foreach (var f in FeatureIds)
                 {
-                    if (!Singleton<GlobalData>.Instance.PreloadFeature.ContainsKey(f))
-                        Singleton<GlobalUI>.Instance.ShowError("特性不存在：" + f);
+                    if (!GlobalData.Instance.PreloadFeature.ContainsKey(f))
+                        GlobalUI.Instance.ShowError("特性不存在：" + f);
 
-                    var states = Singleton<GlobalData>.Instance.PreloadFeature[f].StateRate.Where(sr =>
+                    var states = GlobalData.Instance.PreloadFeature[f].StateRate.Where(sr =>
                         sr.isResistance == isResistance && sr.isBack == isBack);
                     foreach (var state in states)
                     {
@@ -1164,7 +1164,7 @@ namespace Script.Model
                 if (IsPlayer())
                 {
                     var text = "【" + Name + "】 受了重伤,寿命大量降低";
-                    Singleton<GlobalUI>.Instance.ShowMainLog(
+                    GlobalUI.Instance.ShowMainLog(
                         MainLogType.警告, text);
                 }
 
@@ -1177,7 +1177,7 @@ namespace Script.Model
                 if (IsPlayer())
                 {
                     var text = "【" + Name + "】 受了轻伤,寿命轻微降低";
-                    Singleton<GlobalUI>.Instance.ShowMainLog(
+                    GlobalUI.Instance.ShowMainLog(
                         MainLogType.警告, text);
                 }
 
@@ -1187,7 +1187,7 @@ namespace Script.Model
             if (MaxAge + 2 < _age && IsPlayer())
             {
                 var text = "【" + Name + "】 已危在旦夕！！！";
-                Singleton<GlobalUI>.Instance.ShowMainLog(
+                GlobalUI.Instance.ShowMainLog(
                     MainLogType.警告, text);
             }
 
@@ -1269,7 +1269,7 @@ namespace Script.Model
         {
             if (id != 0)
             {
-                if (Singleton<GlobalData>.Instance.RoleIndex.TryGetValue(id, out var r))
+                if (GlobalData.Instance.RoleIndex.TryGetValue(id, out var r))
                     return r;
 
                 return new Role { Name = "已故" };
@@ -1287,7 +1287,7 @@ namespace Script.Model
         {
             var r3 = UnityEngine.Random.Range(0f, 1f);
             var i = 0.33f;
-            var month = Singleton<GlobalData>.Instance.CommonInt["month"];
+            var month = GlobalData.Instance.CommonInt["month"];
             if (r3 < i)
             {
                 var feature1 = r1.FeatureIds[Random.Range(0, r1.FeatureIds.Count)];
@@ -1392,7 +1392,7 @@ namespace Script.Model
                 str = "自己门派的不能招募";
             }
 
-            if (!Singleton<GlobalData>.Instance.MenPaiDic.ContainsKey(_menPaiId))
+            if (!GlobalData.Instance.MenPaiDic.ContainsKey(_menPaiId))
             {
                 res = false;
                 str = "无门无派不能招募";
@@ -1404,7 +1404,7 @@ namespace Script.Model
                 str = "关系太低无法招募";
             }
 
-            if (Singleton<GlobalData>.Instance.MenPaiDic.TryGetValue(_menPaiId, out var menPai) &&
+            if (GlobalData.Instance.MenPaiDic.TryGetValue(_menPaiId, out var menPai) &&
                 menPai.Surrender < 70)
             {
                 res = false;

@@ -13,46 +13,46 @@ namespace Script.UI.Scene
         {
             Show();
 
-            Singleton<GlobalData>.Instance.GetPlayerMenPai();
+            GlobalData.Instance.GetPlayerMenPai();
             Btn0.GetComponentInChildren<Text>().text =
-                BuildingType.门派 + " Lv" + Singleton<GlobalData>.Instance.CommonSave.BuildingLv[BuildingType.门派];
+                BuildingType.门派 + " Lv" + GlobalData.Instance.CommonSave.BuildingLv[BuildingType.门派];
             Btn1.GetComponentInChildren<Text>().text =
-                BuildingType.炼器 + " Lv" + Singleton<GlobalData>.Instance.CommonSave.BuildingLv[BuildingType.炼器];
+                BuildingType.炼器 + " Lv" + GlobalData.Instance.CommonSave.BuildingLv[BuildingType.炼器];
             Btn2.GetComponentInChildren<Text>().text =
-                BuildingType.炼丹 + " Lv" + Singleton<GlobalData>.Instance.CommonSave.BuildingLv[BuildingType.炼丹];
+                BuildingType.炼丹 + " Lv" + GlobalData.Instance.CommonSave.BuildingLv[BuildingType.炼丹];
             Btn3.GetComponentInChildren<Text>().text =
-                BuildingType.仓库 + " Lv" + Singleton<GlobalData>.Instance.CommonSave.BuildingLv[BuildingType.仓库];
+                BuildingType.仓库 + " Lv" + GlobalData.Instance.CommonSave.BuildingLv[BuildingType.仓库];
         }
 
         public void UpdateBuilding(int intType)
         {
             BuildingType type = (BuildingType)intType;
             int maxLv = 5;
-            int curLv = Singleton<GlobalData>.Instance.CommonSave.BuildingLv[type];
-            int cost = Singleton<GlobalData>.Instance.GetBuildingCost(curLv);
+            int curLv = GlobalData.Instance.CommonSave.BuildingLv[type];
+            int cost = GlobalData.Instance.GetBuildingCost(curLv);
 
             switch (type)
             {
                 case BuildingType.门派:
-                    Singleton<GlobalUI>.Instance.TipJs.ShowAlert(
+                    GlobalUI.Instance.TipJs.ShowAlert(
                         $"花费<color=red>{cost}</color>灵石升级大殿？",
                         delegate
                         {
-                            if (Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi < cost)
+                            if (GlobalData.Instance.GetPlayerMenPai().LingShi < cost)
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("灵石不足");
+                                GlobalUI.Instance.MainJs.ShowToast("灵石不足");
                                 return;
                             }
                             if (curLv >= maxLv)
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("大殿已达到最高等级");
+                                GlobalUI.Instance.MainJs.ShowToast("大殿已达到最高等级");
                                 return;
                             }
 
-                            Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi -= cost;
-                            Singleton<GlobalData>.Instance.CommonSave.BuildingLv[type]++;
+                            GlobalData.Instance.GetPlayerMenPai().LingShi -= cost;
+                            GlobalData.Instance.CommonSave.BuildingLv[type]++;
                             ShowDaDian();
-                            Singleton<GlobalUI>.Instance.MainJs.ShowToast("升级成功");
+                            GlobalUI.Instance.MainJs.ShowToast("升级成功");
                         },
                         true
                     );
@@ -61,37 +61,37 @@ namespace Script.UI.Scene
                 case BuildingType.仓库:
                 {
                     int sCost = cost / 3;
-                    Singleton<GlobalUI>.Instance.TipJs.ShowAlert(
+                    GlobalUI.Instance.TipJs.ShowAlert(
                         $"花费<color=red>{sCost}</color>灵石,<color=red>{sCost}</color>兽丹,<color=red>{sCost}</color>药草升级仓库",
                         delegate
                         {
-                            if (Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi < sCost)
+                            if (GlobalData.Instance.GetPlayerMenPai().LingShi < sCost)
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("灵石不足");
+                                GlobalUI.Instance.MainJs.ShowToast("灵石不足");
                                 return;
                             }
-                            if (Singleton<GlobalData>.Instance.GetPlayerMenPai().ShouDan < sCost)
+                            if (GlobalData.Instance.GetPlayerMenPai().ShouDan < sCost)
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("兽丹不足");
+                                GlobalUI.Instance.MainJs.ShowToast("兽丹不足");
                                 return;
                             }
-                            if (Singleton<GlobalData>.Instance.GetPlayerMenPai().YaoCao < sCost)
+                            if (GlobalData.Instance.GetPlayerMenPai().YaoCao < sCost)
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("药草不足");
+                                GlobalUI.Instance.MainJs.ShowToast("药草不足");
                                 return;
                             }
-                            if (curLv >= Singleton<GlobalData>.Instance.CommonSave.BuildingLv[BuildingType.门派])
+                            if (curLv >= GlobalData.Instance.CommonSave.BuildingLv[BuildingType.门派])
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("大殿等级不足");
+                                GlobalUI.Instance.MainJs.ShowToast("大殿等级不足");
                                 return;
                             }
 
-                            Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi -= sCost;
-                            Singleton<GlobalData>.Instance.GetPlayerMenPai().YaoCao -= sCost;
-                            Singleton<GlobalData>.Instance.GetPlayerMenPai().ShouDan -= sCost;
-                            Singleton<GlobalData>.Instance.CommonSave.BuildingLv[type]++;
+                            GlobalData.Instance.GetPlayerMenPai().LingShi -= sCost;
+                            GlobalData.Instance.GetPlayerMenPai().YaoCao -= sCost;
+                            GlobalData.Instance.GetPlayerMenPai().ShouDan -= sCost;
+                            GlobalData.Instance.CommonSave.BuildingLv[type]++;
                             ShowDaDian();
-                            Singleton<GlobalUI>.Instance.MainJs.ShowToast("升级成功");
+                            GlobalUI.Instance.MainJs.ShowToast("升级成功");
                         },
                         true
                     );
@@ -101,31 +101,31 @@ namespace Script.UI.Scene
                 case BuildingType.炼丹:
                 {
                     int dCost = cost / 2;
-                    Singleton<GlobalUI>.Instance.TipJs.ShowAlert(
+                    GlobalUI.Instance.TipJs.ShowAlert(
                         $"花费<color=red>{dCost}</color>灵石,<color=red>{dCost}</color>药草升级炼丹",
                         delegate
                         {
-                            if (Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi < dCost)
+                            if (GlobalData.Instance.GetPlayerMenPai().LingShi < dCost)
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("灵石不足");
+                                GlobalUI.Instance.MainJs.ShowToast("灵石不足");
                                 return;
                             }
-                            if (Singleton<GlobalData>.Instance.GetPlayerMenPai().YaoCao < dCost)
+                            if (GlobalData.Instance.GetPlayerMenPai().YaoCao < dCost)
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("药草不足");
+                                GlobalUI.Instance.MainJs.ShowToast("药草不足");
                                 return;
                             }
-                            if (curLv >= Singleton<GlobalData>.Instance.CommonSave.BuildingLv[BuildingType.门派])
+                            if (curLv >= GlobalData.Instance.CommonSave.BuildingLv[BuildingType.门派])
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("大殿等级不足");
+                                GlobalUI.Instance.MainJs.ShowToast("大殿等级不足");
                                 return;
                             }
 
-                            Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi -= dCost;
-                            Singleton<GlobalData>.Instance.GetPlayerMenPai().YaoCao -= dCost;
-                            Singleton<GlobalData>.Instance.CommonSave.BuildingLv[type]++;
+                            GlobalData.Instance.GetPlayerMenPai().LingShi -= dCost;
+                            GlobalData.Instance.GetPlayerMenPai().YaoCao -= dCost;
+                            GlobalData.Instance.CommonSave.BuildingLv[type]++;
                             ShowDaDian();
-                            Singleton<GlobalUI>.Instance.MainJs.ShowToast("升级成功");
+                            GlobalUI.Instance.MainJs.ShowToast("升级成功");
                         },
                         true
                     );
@@ -135,31 +135,31 @@ namespace Script.UI.Scene
                 case BuildingType.炼器:
                 {
                     int qCost = cost / 2;
-                    Singleton<GlobalUI>.Instance.TipJs.ShowAlert(
+                    GlobalUI.Instance.TipJs.ShowAlert(
                         $"花费<color=red>{qCost}</color>灵石,<color=red>{qCost}</color>兽丹升级炼器",
                         delegate
                         {
-                            if (Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi < qCost)
+                            if (GlobalData.Instance.GetPlayerMenPai().LingShi < qCost)
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("灵石不足");
+                                GlobalUI.Instance.MainJs.ShowToast("灵石不足");
                                 return;
                             }
-                            if (Singleton<GlobalData>.Instance.GetPlayerMenPai().ShouDan < qCost)
+                            if (GlobalData.Instance.GetPlayerMenPai().ShouDan < qCost)
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("兽丹不足");
+                                GlobalUI.Instance.MainJs.ShowToast("兽丹不足");
                                 return;
                             }
-                            if (curLv >= Singleton<GlobalData>.Instance.CommonSave.BuildingLv[BuildingType.门派])
+                            if (curLv >= GlobalData.Instance.CommonSave.BuildingLv[BuildingType.门派])
                             {
-                                Singleton<GlobalUI>.Instance.MainJs.ShowToast("大殿等级不足");
+                                GlobalUI.Instance.MainJs.ShowToast("大殿等级不足");
                                 return;
                             }
 
-                            Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi -= qCost;
-                            Singleton<GlobalData>.Instance.GetPlayerMenPai().ShouDan -= qCost;
-                            Singleton<GlobalData>.Instance.CommonSave.BuildingLv[type]++;
+                            GlobalData.Instance.GetPlayerMenPai().LingShi -= qCost;
+                            GlobalData.Instance.GetPlayerMenPai().ShouDan -= qCost;
+                            GlobalData.Instance.CommonSave.BuildingLv[type]++;
                             ShowDaDian();
-                            Singleton<GlobalUI>.Instance.MainJs.ShowToast("升级成功");
+                            GlobalUI.Instance.MainJs.ShowToast("升级成功");
                         },
                         true
                     );

@@ -97,12 +97,12 @@ namespace Script.UI.Scene
                 attrDes = attrDes + attr.GetAttrString() + "\n";
             foreach (var skill in equip.AttachSkills)
                 attrDes = attrDes + (skill.rate * 100).ToString() + "%几率附加【" +
-                          Singleton<GlobalData>.Instance.RenderString(skill.skill.skillName,
+                          GlobalData.Instance.RenderString(skill.skill.skillName,
                               skill.skill.itemRarity) + "】\n";
             attrDes = attrDes + CommonFuc.GetStateAttrStr(equip.StateRate);
             foreach (var extSkill in equip.ExtSkills)
                 attrDes += "装备技能【" +
-                           Singleton<GlobalData>.Instance.RenderString(extSkill.skillName,
+                           GlobalData.Instance.RenderString(extSkill.skillName,
                                extSkill.itemRarity) + "】";
             baseAttr.text = attrDes;
             
@@ -158,7 +158,7 @@ namespace Script.UI.Scene
             Preload();
             quality.gameObject.SetActive(true);
             panelAttr.gameObject.SetActive(true);
-            equipName.text = Singleton<GlobalData>.Instance.RenderString(equip.itemName, equip.itemRarity);
+            equipName.text = GlobalData.Instance.RenderString(equip.itemName, equip.itemRarity);
             des.text = equip.description;
             rarity.text = "品阶：<color=yellow>";
             for (int i = 0; i < equip.itemRarity; i++) rarity.text += "★";
@@ -171,14 +171,14 @@ namespace Script.UI.Scene
 
             foreach (var skill in equip.attachSkills)
                 attrDes = attrDes + (skill.rate * 100).ToString() + "%几率附加【" +
-                          Singleton<GlobalData>.Instance.RenderString(skill.skill.skillName,
+                          GlobalData.Instance.RenderString(skill.skill.skillName,
                               skill.skill.itemRarity) + "】\n";
             foreach (var state in equip.stateRate)
                 attrDes = attrDes + (state.rate * 100).ToString() + "%几率附加【" + state.State.stateName + "】状态\n";
 
             foreach (var extSkill in equip.extSkills)
                 attrDes += "装备技能【" +
-                           Singleton<GlobalData>.Instance.RenderString(extSkill.skillName,
+                           GlobalData.Instance.RenderString(extSkill.skillName,
                                extSkill.itemRarity) + "】";
             baseAttr.text = attrDes;
             if (baseAttr.text == "")
@@ -230,18 +230,18 @@ namespace Script.UI.Scene
                            (item.BaseSpeedRate * 100).ToString("0.#") + "%";
             petSkill.text = "";
             foreach (var skill in item.Skills)
-                petSkill.text += Singleton<GlobalData>.Instance.RenderString(skill.skillName, skill.itemRarity) + "｜";
+                petSkill.text += GlobalData.Instance.RenderString(skill.skillName, skill.itemRarity) + "｜";
             if (petSkill.text.Length > 0)
                 petSkill.text = petSkill.text.Substring(0, petSkill.text.Length - 1);
             petFeature.text = "";
             foreach (var skill in item.Features)
-                petFeature.text += Singleton<GlobalData>.Instance.RenderString(skill.featureName, skill.ItemRarity) +
+                petFeature.text += GlobalData.Instance.RenderString(skill.featureName, skill.ItemRarity) +
                                    "｜";
             if (petFeature.text.Length > 0)
                 petFeature.text = petFeature.text.Substring(0, petFeature.text.Length - 1);
             petExtFeature.text = "";
             foreach (var skill in item.ExtFeatures)
-                petExtFeature.text += Singleton<GlobalData>.Instance.RenderString(skill.featureName, skill.ItemRarity) +
+                petExtFeature.text += GlobalData.Instance.RenderString(skill.featureName, skill.ItemRarity) +
                                       "｜";
             if (petExtFeature.text.Length > 0)
                 petExtFeature.text = petExtFeature.text.Substring(0, petExtFeature.text.Length - 1);
@@ -299,22 +299,22 @@ namespace Script.UI.Scene
 
         public void Give()
         {
-            var role = Singleton<GlobalData>.Instance.CurEquipChooseRole;
+            var role = GlobalData.Instance.CurEquipChooseRole;
             if (role != null)
             {
                 GiveToRole(role);
-                Singleton<GlobalUI>.Instance.StoreHouseJs.Hide();
+                GlobalUI.Instance.StoreHouseJs.Hide();
                 //更新角色装备信息
-                Singleton<GlobalUI>.Instance.RoleDetailJs.ShowRoleDetail(role);
+                GlobalUI.Instance.RoleDetailJs.ShowRoleDetail(role);
             }
             else
             {
-                Singleton<GlobalUI>.Instance.MemberListJs.ShowByType(MemberListType.选择,
-                    Singleton<GlobalData>.Instance.PlayerMenPaiId, myRole =>
+                GlobalUI.Instance.MemberListJs.ShowByType(MemberListType.选择,
+                    GlobalData.Instance.PlayerMenPaiId, myRole =>
                     {
                         GiveToRole(myRole);
-                        Singleton<GlobalUI>.Instance.StoreHouseJs.Reload(true);
-                        Singleton<GlobalUI>.Instance.MemberListJs.Hide();
+                        GlobalUI.Instance.StoreHouseJs.Reload(true);
+                        GlobalUI.Instance.MemberListJs.Hide();
                     });
             }
 
@@ -325,7 +325,7 @@ namespace Script.UI.Scene
         {
             if (_item != null)
             {
-                Singleton<GlobalUI>.Instance.StoreHouseJs.AddItem(_item);
+                GlobalUI.Instance.StoreHouseJs.AddItem(_item);
                 switch (_item.ItemType)
                 {
                     case ItemType.装备:
@@ -357,7 +357,7 @@ namespace Script.UI.Scene
                         break;
                 }
 
-                Singleton<GlobalUI>.Instance.RoleDetailJs.ShowRoleDetail(_role);
+                GlobalUI.Instance.RoleDetailJs.ShowRoleDetail(_role);
                 Hide();
             }
         }
@@ -376,10 +376,10 @@ namespace Script.UI.Scene
                             if (myRole.Weapon != null)
                             {
                                 //交换时把原装备放回仓库
-                                Singleton<GlobalUI>.Instance.StoreHouseJs.AddItem(myRole.Weapon);
+                                GlobalUI.Instance.StoreHouseJs.AddItem(myRole.Weapon);
                             }
 
-                            Singleton<GlobalUI>.Instance.StoreHouseJs.ReduceItem(equip);
+                            GlobalUI.Instance.StoreHouseJs.ReduceItem(equip);
                             myRole.Weapon = equip;
                         }
                             break;
@@ -388,10 +388,10 @@ namespace Script.UI.Scene
                             if (myRole.Armor != null)
                             {
                                 //交换时把原装备放回仓库
-                                Singleton<GlobalUI>.Instance.StoreHouseJs.AddItem(myRole.Armor);
+                                GlobalUI.Instance.StoreHouseJs.AddItem(myRole.Armor);
                             }
 
-                            Singleton<GlobalUI>.Instance.StoreHouseJs.ReduceItem(equip);
+                            GlobalUI.Instance.StoreHouseJs.ReduceItem(equip);
                             myRole.Armor = equip;
                         }
                             break;
@@ -400,10 +400,10 @@ namespace Script.UI.Scene
                             if (myRole.FaBao != null)
                             {
                                 //交换时把原装备放回仓库
-                                Singleton<GlobalUI>.Instance.StoreHouseJs.AddItem(myRole.FaBao);
+                                GlobalUI.Instance.StoreHouseJs.AddItem(myRole.FaBao);
                             }
 
-                            Singleton<GlobalUI>.Instance.StoreHouseJs.ReduceItem(equip);
+                            GlobalUI.Instance.StoreHouseJs.ReduceItem(equip);
                             myRole.FaBao = equip;
                         }
                             break;
@@ -415,11 +415,11 @@ namespace Script.UI.Scene
                     if (myRole.Pet != null)
                     {
                         //交换时把原宠物放回仓库
-                        Singleton<GlobalUI>.Instance.StoreHouseJs.AddItem(myRole.Pet);
+                        GlobalUI.Instance.StoreHouseJs.AddItem(myRole.Pet);
                     }
 
                     myRole.Pet = (Pet)_item;
-                    Singleton<GlobalUI>.Instance.StoreHouseJs.ReduceItem(_item);
+                    GlobalUI.Instance.StoreHouseJs.ReduceItem(_item);
                 }
                     break;
                 case ItemType.消耗品:
@@ -447,18 +447,18 @@ namespace Script.UI.Scene
                     case ConsumableType.丹药:
                     case ConsumableType.秘籍:
                     case ConsumableType.兽血:
-                        Singleton<GlobalUI>.Instance.MemberListJs.ShowByType(MemberListType.选择,
-                            Singleton<GlobalData>.Instance.PlayerMenPaiId, myRole =>
+                        GlobalUI.Instance.MemberListJs.ShowByType(MemberListType.选择,
+                            GlobalData.Instance.PlayerMenPaiId, myRole =>
                             {
-                                bool count = Singleton<GlobalUI>.Instance.StoreHouseJs.CheckCount(_item, 1);
+                                bool count = GlobalUI.Instance.StoreHouseJs.CheckCount(_item, 1);
                                 if (!count)
                                 {
-                                    Singleton<GlobalUI>.Instance.MainJs.ShowToast("数量不足");
+                                    GlobalUI.Instance.MainJs.ShowToast("数量不足");
                                     return;
                                 }
                                 if (ItemEffect(consumableItem, myRole))
                                 {
-                                    Singleton<GlobalUI>.Instance.StoreHouseJs.ReduceItem(_item);
+                                    GlobalUI.Instance.StoreHouseJs.ReduceItem(_item);
                                     Hide();
                                 }
                             });
@@ -475,7 +475,7 @@ namespace Script.UI.Scene
                 {
                     if (ItemEffect(consumableItem, null))
                     {
-                        Singleton<GlobalUI>.Instance.StoreHouseJs.ReduceItem(_item);
+                        GlobalUI.Instance.StoreHouseJs.ReduceItem(_item);
                         Hide();
                     }
                 }
@@ -508,25 +508,25 @@ namespace Script.UI.Scene
                             case 0:
                                 role.TiZhi = (int)CheckZiZhiOperate(role.TiZhi, role.TiZhi2,
                                     role.GetTotalZiZhi(), effect);
-                                Singleton<GlobalUI>.Instance.TipJs.ShowAlert("先天体质上升",
+                                GlobalUI.Instance.TipJs.ShowAlert("先天体质上升",
                                     null, true);
                                 break;
                             case 1:
                                 role.LingQiao = (int)CheckZiZhiOperate(role.LingQiao, role.LingQiao2,
                                     role.GetTotalZiZhi(), effect);
-                                Singleton<GlobalUI>.Instance.TipJs.ShowAlert("先天灵巧上升",
+                                GlobalUI.Instance.TipJs.ShowAlert("先天灵巧上升",
                                     null, true);
                                 break;
                             case 2:
                                 role.WuXing = 
                                     (int)CheckZiZhiOperate(role.WuXing, role.WuXing2, role.GetTotalZiZhi(), effect);
-                                Singleton<GlobalUI>.Instance.TipJs.ShowAlert("先天悟性上升",
+                                GlobalUI.Instance.TipJs.ShowAlert("先天悟性上升",
                                     null, true);
                                 break;
                             case 3:
                                 role.QiLi = (int)CheckZiZhiOperate(role.QiLi, role.QiLi2,
                                     role.GetTotalZiZhi(), effect);
-                                Singleton<GlobalUI>.Instance.TipJs.ShowAlert("先天气力上升",
+                                GlobalUI.Instance.TipJs.ShowAlert("先天气力上升",
                                     null, true);
                                 break;
                         }
@@ -546,11 +546,11 @@ namespace Script.UI.Scene
                         break;
                     case ConsumableItemEffectType.灵气:
                         role.Lingqi = (int)DoOperate(role.Lingqi, effect);
-                        Singleton<GlobalUI>.Instance.MainJs.ShowToast("灵气增加了");
+                        GlobalUI.Instance.MainJs.ShowToast("灵气增加了");
                         break;
                     case ConsumableItemEffectType.寿命:
                         role.MaxAge = (int)DoOperate(role.MaxAge, effect);
-                        Singleton<GlobalUI>.Instance.MainJs.ShowToast("寿命增加了");
+                        GlobalUI.Instance.MainJs.ShowToast("寿命增加了");
                         break;
                     case ConsumableItemEffectType.领悟技能:
                         flag = role.LearnSkillById((int)effect.value);
@@ -563,23 +563,23 @@ namespace Script.UI.Scene
                         role.GenerateFeatures((int)effect.value);
                         break;
                     case ConsumableItemEffectType.灵石:
-                        Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi = (int)DoOperate(Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi, effect);
-                        Singleton<GlobalUI>.Instance.MainJs.ShowToast("灵石增加了");
+                        GlobalData.Instance.GetPlayerMenPai().LingShi = (int)DoOperate(GlobalData.Instance.GetPlayerMenPai().LingShi, effect);
+                        GlobalUI.Instance.MainJs.ShowToast("灵石增加了");
                         break;
                     case ConsumableItemEffectType.兽丹:
-                        Singleton<GlobalData>.Instance.GetPlayerMenPai().ShouDan = (int)DoOperate(Singleton<GlobalData>.Instance.GetPlayerMenPai().ShouDan, effect);
-                        Singleton<GlobalUI>.Instance.MainJs.ShowToast("兽丹增加了");
+                        GlobalData.Instance.GetPlayerMenPai().ShouDan = (int)DoOperate(GlobalData.Instance.GetPlayerMenPai().ShouDan, effect);
+                        GlobalUI.Instance.MainJs.ShowToast("兽丹增加了");
                         break;
                     case ConsumableItemEffectType.药草:
-                        Singleton<GlobalData>.Instance.GetPlayerMenPai().YaoCao = (int)DoOperate(Singleton<GlobalData>.Instance.GetPlayerMenPai().YaoCao, effect);
-                        Singleton<GlobalUI>.Instance.MainJs.ShowToast("药草增加了");
+                        GlobalData.Instance.GetPlayerMenPai().YaoCao = (int)DoOperate(GlobalData.Instance.GetPlayerMenPai().YaoCao, effect);
+                        GlobalUI.Instance.MainJs.ShowToast("药草增加了");
                         break;
                 }
             }
 
             if (role != null)
             {
-                Singleton<GlobalUI>.Instance.MemberListJs.ReloadData();
+                GlobalUI.Instance.MemberListJs.ReloadData();
             }
             return flag;
         }
@@ -591,14 +591,14 @@ namespace Script.UI.Scene
             if ((v1 + v2) > Role.MaxSingleAttrValue)
             {
                 v1 = Role.MaxSingleAttrValue - v2;
-                Singleton<GlobalUI>.Instance.MainJs.ShowToast("该资质已达上限");
+                GlobalUI.Instance.MainJs.ShowToast("该资质已达上限");
             }
 
             int addV = v1 - old;
             if (total + addV > Role.MaxTotalAttrValue)
             {
                 v1 -= total + addV - Role.MaxTotalAttrValue;
-                Singleton<GlobalUI>.Instance.MainJs.ShowToast("总资质已达上限");
+                GlobalUI.Instance.MainJs.ShowToast("总资质已达上限");
             }
 
             return v1;
@@ -654,11 +654,11 @@ namespace Script.UI.Scene
                 price = (int)(price * Mathf.Pow(1.1f, ((Equip)_item).Lv));
             }
 
-            Singleton<GlobalData>.Instance.GetPlayerMenPai().LingShi += price;
-            Singleton<GlobalUI>.Instance.StoreHouseJs.ReduceItem(_item);
+            GlobalData.Instance.GetPlayerMenPai().LingShi += price;
+            GlobalUI.Instance.StoreHouseJs.ReduceItem(_item);
             Hide();
-            Singleton<GlobalUI>.Instance.StoreHouseJs.Reload(true);
-            Singleton<GlobalUI>.Instance.MainJs.ShowToast("获得" + price + "灵石");
+            GlobalUI.Instance.StoreHouseJs.Reload(true);
+            GlobalUI.Instance.MainJs.ShowToast("获得" + price + "灵石");
         }
 
         public void Upgrade()
@@ -668,7 +668,7 @@ namespace Script.UI.Scene
                 var equip = (Equip)_item;
                 if (equip.Lv >= Equip.MaxUpGradeLv)
                 {
-                    Singleton<GlobalUI>.Instance.MainJs.ShowToast("已经是最高等级");
+                    GlobalUI.Instance.MainJs.ShowToast("已经是最高等级");
                     return;
                 }
 
@@ -676,7 +676,7 @@ namespace Script.UI.Scene
                 s += "\n成功率：<color=red>" + (equip.GetUpgradeRate() * 100) + "</color>%";
                 s += "\n消耗灵石：<color=blue>" + equip.GetUpgradeCost() + "</color>";
                 s += "\n消耗兽丹：<color=blue>" + equip.GetUpgradeCost() + "</color>";
-                Singleton<GlobalUI>.Instance.TipJs.ShowAlert(s, () => { equip.PayUpgrade(); },
+                GlobalUI.Instance.TipJs.ShowAlert(s, () => { equip.PayUpgrade(); },
                     true);
                 return;
             }
@@ -686,18 +686,18 @@ namespace Script.UI.Scene
                 var pet = (Pet)_item;
                 if (pet.ItemRarity >= Pet.MaxUpGradeLv)
                 {
-                    Singleton<GlobalUI>.Instance.MainJs.ShowToast("已经是最高品阶");
+                    GlobalUI.Instance.MainJs.ShowToast("已经是最高品阶");
                     return;
                 }
 
 
                 string s = "确认升级?\n";
                 s += "\n消耗：" + _item.GetRenderName() + "*2";
-                Singleton<GlobalUI>.Instance.TipJs.ShowAlert(s, () =>
+                GlobalUI.Instance.TipJs.ShowAlert(s, () =>
                 {
                     if (pet.UpGrade())
                     {
-                        Singleton<GlobalUI>.Instance.StoreHouseJs.Reload(true);
+                        GlobalUI.Instance.StoreHouseJs.Reload(true);
                         Reload();
                     }
                 }, true);

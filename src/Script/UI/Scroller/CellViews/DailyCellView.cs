@@ -20,7 +20,7 @@ namespace Script.UI.Scroller.CellViews
         public void SetData(EventEntity data)
         {
             this._eventEntity = data;
-            textName.text = Singleton<GlobalData>.Instance.RenderString(data.Name, data.Rarity) +" <color=yellow>";
+            textName.text = GlobalData.Instance.RenderString(data.Name, data.Rarity) +" <color=yellow>";
             for (int i = 0; i < data.Rarity; i++)
             {
                 textName.text += "★";
@@ -42,12 +42,12 @@ namespace Script.UI.Scroller.CellViews
 
         public void Onclick()
         {
-            if (Singleton<GlobalData>.Instance.CommonSave.CurDailyEventsCount==GlobalData.CanDoEventMaxNum)
+            if (GlobalData.Instance.CommonSave.CurDailyEventsCount==GlobalData.CanDoEventMaxNum)
             {
-                Singleton<GlobalUI>.Instance.TipJs.ShowAlert("已达到可完成的最大数量");
+                GlobalUI.Instance.TipJs.ShowAlert("已达到可完成的最大数量");
                 return;
             }
-            Singleton<GlobalUI>.Instance.EventJs.ShowEvent(this._eventEntity);
+            GlobalUI.Instance.EventJs.ShowEvent(this._eventEntity);
         }
     }
 }

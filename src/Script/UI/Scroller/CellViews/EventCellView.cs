@@ -21,7 +21,7 @@ namespace Script.UI.Scroller.CellViews
         {
             this._eventEntity = data;
             textType.text = data.EventType.ToString()[0].ToString();
-            textName.text = Singleton<GlobalData>.Instance.RenderString(data.Name, data.Rarity);
+            textName.text = GlobalData.Instance.RenderString(data.Name, data.Rarity);
             if (data.LeftTime == EventEntity.FixEventTime)
             {
                 textLeftTime.text = "";
@@ -35,7 +35,7 @@ namespace Script.UI.Scroller.CellViews
 
         public void Onclick()
         {
-            Singleton<GlobalUI>.Instance.EventJs.ShowEvent(this._eventEntity);
+            GlobalUI.Instance.EventJs.ShowEvent(this._eventEntity);
         }
     }
 }

@@ -35,13 +35,13 @@ namespace Script.UI.Scroller.CellViews
                     switch (tempEquip.EquipPart)
                     {
                         case EquipPart.武器:
-                            icon.sprite = Singleton<GlobalData>.Instance.PreloadSprite[2];
+                            icon.sprite = GlobalData.Instance.PreloadSprite[2];
                             break;
                         case EquipPart.防具:
-                            icon.sprite = Singleton<GlobalData>.Instance.PreloadSprite[1];
+                            icon.sprite = GlobalData.Instance.PreloadSprite[1];
                             break;
                         case EquipPart.法宝:
-                            icon.sprite = Singleton<GlobalData>.Instance.PreloadSprite[3];
+                            icon.sprite = GlobalData.Instance.PreloadSprite[3];
                             break;
                         default:
                             break;
@@ -58,23 +58,23 @@ namespace Script.UI.Scroller.CellViews
                     switch (tempCItem.Type)
                     {
                         case ConsumableType.丹药:
-                            icon.sprite = Singleton<GlobalData>.Instance.PreloadSprite[6];
+                            icon.sprite = GlobalData.Instance.PreloadSprite[6];
                             break;
                         case ConsumableType.兽血:
-                            icon.sprite = Singleton<GlobalData>.Instance.PreloadSprite[7];
+                            icon.sprite = GlobalData.Instance.PreloadSprite[7];
                             break;
                         case ConsumableType.秘籍:
-                            icon.sprite = Singleton<GlobalData>.Instance.PreloadSprite[4];
+                            icon.sprite = GlobalData.Instance.PreloadSprite[4];
                             break;
                         case ConsumableType.其他:
-                            icon.sprite = Singleton<GlobalData>.Instance.PreloadSprite[9];
+                            icon.sprite = GlobalData.Instance.PreloadSprite[9];
                             break;
                         default:
                             break;
                     }
                     break;
                 case ItemType.宠物:
-                    icon.sprite = Singleton<GlobalData>.Instance.PreloadSprite[8];
+                    icon.sprite = GlobalData.Instance.PreloadSprite[8];
                     itemName.text = data.GetRenderName();
                     break;
                 default:
@@ -89,20 +89,20 @@ namespace Script.UI.Scroller.CellViews
             var tempEquip = _item as Equip;
             if (tempEquip != null)
             {
-                Singleton<GlobalUI>.Instance.EquipJs.ShowEquip(tempEquip, null, true);
+                GlobalUI.Instance.EquipJs.ShowEquip(tempEquip, null, true);
                 return;
             }
             var tempItem = _item as ConsumableItem;
             if (tempItem != null)
             {
-                Singleton<GlobalUI>.Instance.EquipJs.ShowConsumableItem(tempItem, true);
+                GlobalUI.Instance.EquipJs.ShowConsumableItem(tempItem, true);
                 return;
             }
 
             var tempPet= _item as Pet;
             if (tempPet != null)
             {
-                Singleton<GlobalUI>.Instance.EquipJs.ShowPet(tempPet, null, true);
+                GlobalUI.Instance.EquipJs.ShowPet(tempPet, null, true);
                 return;
             }
         }

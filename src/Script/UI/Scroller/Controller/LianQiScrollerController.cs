@@ -29,10 +29,10 @@ namespace Script.UI.Scroller.Controller
             switch (pType)
             {
                 case ProduceType.炼器:
-                    _data = Singleton<GlobalData>.Instance.CommonSave.LianQiList;
+                    _data = GlobalData.Instance.CommonSave.LianQiList;
                     break;
                 case ProduceType.炼丹:
-                    _data = Singleton<GlobalData>.Instance.CommonSave.LianDanList;
+                    _data = GlobalData.Instance.CommonSave.LianDanList;
                     break;
                 default:
                     break;

@@ -22,7 +22,7 @@ namespace Script.UI.Scroller.Controller
 			Application.targetFrameRate = 60;
 			myScroller.Delegate = this;
 			_data = new List<Script.Scene.Scroller.LogData>();
-			Singleton<GlobalUI>.Instance.LogScrollerJs = this;
+			GlobalUI.Instance.LogScrollerJs = this;
 		}
 
 		public void AddNewRow(LogData log)

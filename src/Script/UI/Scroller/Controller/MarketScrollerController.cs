@@ -28,8 +28,8 @@ namespace Script.UI.Scroller.Controller
 
         public void Reload(bool reload = true)
         {
-            textXianshi.text = "仙石：" + Singleton<GlobalData>.Instance.GlobalSave.XianShi.ToString();
-            _data = Singleton<GlobalData>.Instance.CommonSave.MarketList;
+            textXianshi.text = "仙石：" + GlobalData.Instance.GlobalSave.XianShi.ToString();
+            _data = GlobalData.Instance.CommonSave.MarketList;
             if (reload)
             {
                 myScroller.ReloadData();
@@ -90,18 +90,18 @@ namespace Script.UI.Scroller.Controller
 
         public void ReduceItem(MarketItem item)
         {
-            Singleton<GlobalData>.Instance.CommonSave.MarketList.Remove(item);
-            Singleton<GlobalUI>.Instance.StoreHouseJs.Reload(false);
+            GlobalData.Instance.CommonSave.MarketList.Remove(item);
+            GlobalUI.Instance.StoreHouseJs.Reload(false);
 
         }
 
         public void GetXianShi()
         {
-            Singleton<GlobalUI>.Instance.AdJs.ShowRewardAdWithFuc(new AdFuc(() =>
+            GlobalUI.Instance.AdJs.ShowRewardAdWithFuc(new AdFuc(() =>
             {
-                Singleton<GlobalData>.Instance.GlobalSave.AddXianShi(1);
-                Singleton<GlobalUI>.Instance.MainJs.ShowToast("获得1仙石");
-                textXianshi.text = "仙石：" + Singleton<GlobalData>.Instance.GlobalSave.XianShi.ToString();
+                GlobalData.Instance.GlobalSave.AddXianShi(1);
+                GlobalUI.Instance.MainJs.ShowToast("获得1仙石");
+                textXianshi.text = "仙石：" + GlobalData.Instance.GlobalSave.XianShi.ToString();
 
             }));
         }

@@ -77,16 +77,16 @@ namespace Script.UI.Scroller.Controller
 
         public void ReloadData()
         {
-            SortByType(Singleton<GlobalData>.Instance.CommonSave.SortType);
+            SortByType(GlobalData.Instance.CommonSave.SortType);
             myScroller.ReloadData();
-            Singleton<GlobalData>.Instance.CurRoLes = _data;
+            GlobalData.Instance.CurRoLes = _data;
         }
 
         public void ShowRank()
         {
             this.mlType = MemberListType.查看;
             _data = new List<Role>();
-            foreach (var item in Singleton<GlobalData>.Instance.RoleIndex)
+            foreach (var item in GlobalData.Instance.RoleIndex)
             {
                 _data.Add(item.Value); 
             }
@@ -94,37 +94,37 @@ namespace Script.UI.Scroller.Controller
             var length = System.Math.Min(_data.Count, 20);
             _data = _data.GetRange(0,length);
             myScroller.ReloadData();
-            Singleton<GlobalData>.Instance.CurRoLes = _data;
+            GlobalData.Instance.CurRoLes = _data;
         }
 
         private void LoadData(int mid)
         {
             _data = new List<Role>();
-            foreach (var item in Singleton<GlobalData>.Instance.GetMenPaiById(mid).MemberList)
+            foreach (var item in GlobalData.Instance.GetMenPaiById(mid).MemberList)
             {
-                Singleton<GlobalData>.Instance.RoleIndex[item].CalZhanLi();
-                _data.Add(Singleton<GlobalData>.Instance.RoleIndex[item]);
+                GlobalData.Instance.RoleIndex[item].CalZhanLi();
+                _data.Add(GlobalData.Instance.RoleIndex[item]);
             }
         }
 
         private void LoadDataFilter(int mid, MemberListType type)
         {
             _data = new List<Role>();
-            foreach (var item in Singleton<GlobalData>.Instance.GetMenPaiById(mid).MemberList)
+            foreach (var item in GlobalData.Instance.GetMenPaiById(mid).MemberList)
             {
-                Singleton<GlobalData>.Instance.RoleIndex[item].CalZhanLi();
-                var role = Singleton<GlobalData>.Instance.RoleIndex[item];
+                GlobalData.Instance.RoleIndex[item].CalZhanLi();
+                var role = GlobalData.Instance.RoleIndex[item];
                 var flag = false;
                 switch (type)
                 {
                     case MemberListType.男方:
-                        if (role.Gender != 1 ||role.Age < 18 || Singleton<GlobalData>.Instance.RoleIndex.ContainsKey(role.Spouse))
+                        if (role.Gender != 1 ||role.Age < 18 || GlobalData.Instance.RoleIndex.ContainsKey(role.Spouse))
                         {
                             flag = true;
                         }
                         break;
                     case MemberListType.女方:
-                        if (role.Gender != 0 ||role.Age < 18 || Singleton<GlobalData>.Instance.RoleIndex.ContainsKey(role.Spouse))
+                        if (role.Gender != 0 ||role.Age < 18 || GlobalData.Instance.RoleIndex.ContainsKey(role.Spouse))
                         {
                             flag = true;
                         }
@@ -200,7 +200,7 @@ namespace Script.UI.Scroller.Controller
         #region 点击事件
         public void BtnChallenge_OnClick()
         {
-            Singleton<GlobalUI>.Instance.MemberListJs.Show();
+            GlobalUI.Instance.MemberListJs.Show();
         }
 
         #endregion

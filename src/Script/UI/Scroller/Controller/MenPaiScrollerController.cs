@@ -39,7 +39,7 @@ namespace Script.UI.Scroller.Controller
             switch (menPaiListType)
             {
                 case MenPaiListType.查看:
-                    foreach (var item in Singleton<GlobalData>.Instance.MenPaiDic)
+                    foreach (var item in GlobalData.Instance.MenPaiDic)
                     {
                         if (item.Value.IsShow)
                         {
@@ -48,11 +48,11 @@ namespace Script.UI.Scroller.Controller
                     }
                     break;
                 default:
-                    foreach (var item in Singleton<GlobalData>.Instance.MenPaiDic)
+                    foreach (var item in GlobalData.Instance.MenPaiDic)
                     {
                         if (item.Value.IsShow)
                         {
-                            if ( item.Value.Surrender >= MenPai.MinSendSurrender || item.Key == Singleton<GlobalData>.Instance.PlayerMenPaiId)
+                            if ( item.Value.Surrender >= MenPai.MinSendSurrender || item.Key == GlobalData.Instance.PlayerMenPaiId)
                             {
                                 this._data.Add(item.Value);
                             }

@@ -80,7 +80,7 @@ namespace Script.UI.Scroller.Controller
         #region 点击事件
         public void BtnChallenge_OnClick()
         {
-            Singleton<GlobalUI>.Instance.MemberListJs.Show();
+            GlobalUI.Instance.MemberListJs.Show();
         }
 
         #endregion

@@ -30,17 +30,17 @@ namespace Script.UI.Scroller.Controller
             {
                 if (itemType == ItemType.装备)
                 {
-                    _data = Singleton<GlobalData>.Instance.ItemList.FindAll(item => item.ItemType == itemType && ((Equip)item).EquipPart == equipPart);
+                    _data = GlobalData.Instance.ItemList.FindAll(item => item.ItemType == itemType && ((Equip)item).EquipPart == equipPart);
 
                 }
                 else
                 {
-                    _data = Singleton<GlobalData>.Instance.ItemList.FindAll(item => item.ItemType == itemType);
+                    _data = GlobalData.Instance.ItemList.FindAll(item => item.ItemType == itemType);
                 }
             }
             else
             {
-                _data = Singleton<GlobalData>.Instance.ItemList;
+                _data = GlobalData.Instance.ItemList;
             }
 
             if (reload)

@@ -35,8 +35,8 @@ namespace Script.UI.Scroller.Controller
             var tempData = new List<int>();
             if (_type == ProduceType.炼丹)
             {
-                var level = Singleton<GlobalData>.Instance.CommonSave.BuildingLv[BuildingType.炼丹];
-                foreach (var item in Singleton<GlobalData>.Instance.CommonSave.DanTuZhiIdList)
+                var level = GlobalData.Instance.CommonSave.BuildingLv[BuildingType.炼丹];
+                foreach (var item in GlobalData.Instance.CommonSave.DanTuZhiIdList)
                 {
                     if (level >= item.Key)
                     {
@@ -46,8 +46,8 @@ namespace Script.UI.Scroller.Controller
             }
             else
             {
-                var level = Singleton<GlobalData>.Instance.CommonSave.BuildingLv[BuildingType.炼器];
-                foreach (var item in Singleton<GlobalData>.Instance.CommonSave.EquipTuZhiIdList)
+                var level = GlobalData.Instance.CommonSave.BuildingLv[BuildingType.炼器];
+                foreach (var item in GlobalData.Instance.CommonSave.EquipTuZhiIdList)
                 {
                     if (level >= item.Key)
                     {
