@@ -30,7 +30,7 @@ public class BattleSkill
 
     public BattleSkillLog SkillLog;
 
-    public int ActionType = 0;
+    public int ActionType = ActionTypeNormal;
 
     public List<ObjectAttribute> CurAttribute;
     public AnimationClip Ac;

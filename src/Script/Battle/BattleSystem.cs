@@ -1025,7 +1025,7 @@ namespace Script.Battle
             var player = new Role();
             if (iPlayer > 10000)
             {
-                player.GenerateRandomToRoleIndex(36, iPlayer);
+                player.GenerateRandomToRoleIndex(Role.MaxLv, iPlayer);
             }
             else
             {
@@ -1042,7 +1042,7 @@ namespace Script.Battle
             var enemy = new Role();
             if (iEnemy > 10000)
             {
-                enemy.GenerateRandomToRoleIndex(36, iEnemy);
+                enemy.GenerateRandomToRoleIndex(Role.MaxLv, iEnemy);
             }
             else
             {

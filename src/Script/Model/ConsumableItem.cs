@@ -30,7 +30,7 @@ namespace Script.Model
         public ConsumableItemData Info()
         {
             //通用物品 不需按照等级获取
-            if (Type == default(ConsumableType) || Type == ConsumableType.其他)
+            if (Type == ConsumableType.丹药 || Type == ConsumableType.其他)
                 return GlobalData.Instance.PreloadConsumableItem[_itemId];
             
             return BuildItemData();

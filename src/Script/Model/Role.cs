@@ -45,7 +45,7 @@ namespace Script.Model
         [ES3Serializable] private int _lingqi;
         [ES3Serializable] private int _xiShou;
 
-        private const int MaxFeatureCount = 3;
+        public const int MaxFeatureCount = 3;
 
         public const int SecLvCount = 4;
 
@@ -634,7 +634,7 @@ namespace Script.Model
         public void GetFeatureById(int id)
         {
             var rf = GlobalData.Instance.PreloadFeature[id];
-            if (FeatureIds.Count < 3)
+            if (FeatureIds.Count < MaxFeatureCount)
                 FeatureIds.Add(id);
             else
                 FeatureIds[Random.Range(0, MaxFeatureCount)] = id;
@@ -746,7 +746,7 @@ namespace Script.Model
             if (lv > 0)
             {
                 mainLv = GetMainLv(lv);
-                secLv = (lv - 1) % 4;
+                secLv = (lv - 1) % SecLvCount;
             }
 
             return MainLvInfo[mainLv] + SecLvInfo[secLv];
@@ -759,7 +759,7 @@ namespace Script.Model
             if (lv > 0)
             {
                 mainLv = GetMainLv(lv);
-                secLv = (lv - 1) % 4;
+                secLv = (lv - 1) % SecLvCount;
             }
 
             return GlobalData.Instance.RenderString(MainLvInfo[mainLv] + SecLvInfo[secLv], mainLv);
@@ -774,7 +774,7 @@ namespace Script.Model
         {
             var lv = (decimal)(_lv - 1);
             var result = (lv * v1 + (decimal)Math.Pow(
-                (double)Math.Floor(lv / 4),
+                (double)Math.Floor(lv / SecLvCount),
                 2) * v2 + v3) * (ziZhi + 100) / v4 *
                          ((_wuXing + _wuXing2) / v5 + 100) / 100;
             result = (int)SetAttrUp(upId, (float)result);
@@ -898,7 +898,7 @@ namespace Script.Model
         {
             _lingqi = 0;
             _lv++;
-            if (_lv % 4 == 0)
+            if (_lv % SecLvCount == 0)
             {
                 _maxAge += GlobalData.Instance.MaxYear[GetMainLv(_lv)];
                 _breakRate = (int)(CommonFuc.SetBaseAttrUp(208, 0.05f, this) * 100);
@@ -916,7 +916,7 @@ namespace Script.Model
                     MainLogType.修炼, text);
             }
 
-            if (SkillIds.Count < 6)
+            if (SkillIds.Count < SkillCount)
                 LearnSkill(showLog: true);
         }
 

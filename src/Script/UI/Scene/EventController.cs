@@ -722,7 +722,7 @@ namespace Script.UI.Scene
                             }
                             else
                             {
-                                if (_role.FeatureIds.Count < 3)
+                                if (_role.FeatureIds.Count < Role.MaxFeatureCount)
                                 {
                                     _role.FeatureIds.Add(featureIndex);
                                     des = "【" + _role.Name + "】获得了新特性" + GlobalData.Instance.RenderString(dataFeature.featureName, dataFeature.ItemRarity);
@@ -764,7 +764,7 @@ namespace Script.UI.Scene
                     case EventResultTypes.血脉:
                         var fData = GlobalData.Instance.PreloadFeature[er.commonIndex];
                         string featureDes = "血脉【" + GlobalData.Instance.RenderString(fData.featureName, fData.ItemRarity) + "】力量正在觉醒，是否接受？";
-                        des = "%name%血脉力量觉醒";
+                        des = PlaceholderName + "血脉力量觉醒";
                         GlobalUI.Instance.TipJs.ShowAlert(featureDes, () =>
                         {
                             _role.XueMaiId = er.commonIndex;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Script.Battle;
 using Script.Common;
 using Script.Global;
 using Script.Model;
@@ -39,8 +40,8 @@ namespace Script.UI.Scroller.CellViews
 			enemySlider.value = data.EnemyHpPer;
 			enemyHp.text = data.EnemyHpStr;
 
-			playerWinTimes.gameObject.SetActive(data.WinTimes==3);
-			enemyWinTimes.gameObject.SetActive(data.WinTimes==-3);
+			playerWinTimes.gameObject.SetActive(data.WinTimes==BattleSystem.MaxBattleTimes);
+			enemyWinTimes.gameObject.SetActive(data.WinTimes==-BattleSystem.MaxBattleTimes);
 
 			playerHurt.text = GetHurtText(data.PlayerAfterStatus);
 
