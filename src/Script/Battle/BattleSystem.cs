@@ -1085,10 +1085,10 @@ namespace Script.Battle
         /// </summary>
         private void SetRoleEndUI()
         {
-            var playerHpRate = ((float)_playerUnit.CurrentHp / (float)_playerUnit.Soul.GetHp());
+            var playerHpRate = ((float)_playerUnit.CurrentHp / _playerUnit.Soul.GetHp());
             sliderPlayer.value = playerHpRate;
             textPlayerHp.text = _playerUnit.CurrentHp + "/" + _playerUnit.Soul.GetHp();
-            var enemyHpRate = ((float)_enemyUnit.CurrentHp / (float)_enemyUnit.Soul.GetHp());
+            var enemyHpRate = ((float)_enemyUnit.CurrentHp / _enemyUnit.Soul.GetHp());
             sliderEnemy.value = enemyHpRate;
             textEnemyHp.text = _enemyUnit.CurrentHp + "/" + _enemyUnit.Soul.GetHp();
         }

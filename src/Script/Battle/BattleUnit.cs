@@ -276,7 +276,7 @@ namespace Script.Battle
             BattleName = petData.petName;
             
             var rate = petData.baseAttrRate;
-            var speed = (float)petData.baseSpeedRate;
+            var speed = petData.baseSpeedRate;
             // The pet's core stats are scaled from the master; with a rate of 0.5 and a master
             // MaxHp of 2000, the pet gets 1000. The chance-based stats are copied without scaling.
             MaxHp = (int) (masterUnit.MaxHp * rate);

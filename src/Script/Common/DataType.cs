@@ -47,7 +47,7 @@ namespace Script.Common
     public class DropInfo
     {
         public int level;
-        public Script.OdinEditor.OdinAssets.Scripts.Items.ItemDataBase item;
+        public ItemDataBase item;
         public float rate;
         public int amount;
     }

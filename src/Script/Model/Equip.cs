@@ -183,8 +183,8 @@ namespace Script.Model
                 int[] type = new []{1,2,3,4,5,6,101,104,106,309,314,338};
                 int t = type[Random.Range(0, type.Length)];
                 attr.type = t;
-                float begin = (float)(Quality*0.01f);
-                float end = (float)(0.05f+begin);
+                float begin = Quality*0.01f;
+                float end = 0.05f+begin;
                 float value = Random.Range(begin, end);
                 attr.value = value;//比例
                 attr.operatorStr = new []{104,106}.Contains(t) ? OperatorStr.加 : OperatorStr.乘;
@@ -202,8 +202,8 @@ namespace Script.Model
                 int[] type = new []{51,52,53,54,55,56,102,105,107,311,312,323,327,339,340};
                 int t = type[Random.Range(0, type.Length)];
                 attr.type = t;
-                float begin = (float)(Quality*0.01f);
-                float end = (float)(0.05f+begin);
+                float begin = Quality*0.01f;
+                float end = 0.05f+begin;
                 float value = Random.Range(begin, end);
                 attr.value = value;
                 attr.operatorStr = new []{105,107,311,312,323,327,339}.Contains(t)? OperatorStr.加 : OperatorStr.乘;
@@ -221,8 +221,8 @@ namespace Script.Model
                 int[] type = new []{103,202,203,204,206,207,208,209,310};
                 int t = type[Random.Range(0, type.Length)];
                 attr.type = t;
-                float begin = (float)(Quality*0.01f);
-                float end = (float)(0.05f+begin);
+                float begin = Quality*0.01f;
+                float end = 0.05f+begin;
                 float value = Random.Range(begin, end);
                 attr.value = value;
                 attr.operatorStr = t == 310? OperatorStr.加 : OperatorStr.乘;
@@ -241,7 +241,7 @@ namespace Script.Model
         
         public string GetQualityString()
         {
-            System.Collections.Generic.Dictionary<int, string> pinZhiDict = new System.Collections.Generic.Dictionary<int, string>()
+            Dictionary<int, string> pinZhiDict = new Dictionary<int, string>()
             {
                 {1, "劣质"}, {2, "普通"}, {3, "良好"}, {4, "优秀"}, {5, "卓越"}
             };
@@ -278,7 +278,7 @@ namespace Script.Model
             GlobalData.Instance.GetPlayerMenPai().LingShi -= needCost;
             GlobalData.Instance.GetPlayerMenPai().ShouDan -= needCost;
             
-            if (UnityEngine.Random.Range(0f, 1f) <= GetUpgradeRate())
+            if (Random.Range(0f, 1f) <= GetUpgradeRate())
             {
                 Upgrade(1);
                 GlobalUI.Instance.EquipJs.Reload();
@@ -297,10 +297,10 @@ namespace Script.Model
         {
             Dictionary<int, float> rateDict = new Dictionary<int, float>()
             {
-                {01, (float)(0.9)}, {02, (float)(0.8)}, {03, (float)(0.7)},
-                {04, (float)(0.6)}, {05, (float)(0.5)}, {06, (float)(0.4)},
-                {07, (float)(0.3)}, {08, (float)(0.2)}, {09, (float)(0.1)},
-                {10, (float)(0.05)}
+                {1, 0.9f}, {2, 0.8f}, {3, 0.7f},
+                {4, 0.6f}, {5, 0.5f}, {6, 0.4f},
+                {7, 0.3f}, {8, 0.2f}, {9, 0.1f},
+                {10, 0.05f}
             };
             return rateDict[_lv+1];
             
@@ -313,10 +313,10 @@ namespace Script.Model
         {
             Dictionary<int, float> rateDict = new Dictionary<int, float>()
             {
-                {01, (float)(0.2)}, {02, (float)(0.4)}, {03, (float)(0.6)},
-                {04, (float)(0.8)}, {05, (float)(1)}, {06, (float)(1.25)},
-                {07, (float)(1.5)}, {08, (float)(1.75)}, {09, (float)(2.25)},
-                {10, (float)(3)}
+                {1, 0.2f}, {2, 0.4f}, {3, 0.6f},
+                {4, 0.8f}, {5, 1f}, {6, 1.25f},
+                {7, 1.5f}, {8, 1.75f}, {9, 2.25f},
+                {10, 3f}
             };
             return (int)(GlobalUI.Instance.LianQiJs.GetMaxProgress(_itemRarity) * rateDict[_lv + 1])/2;
         }

@@ -57,7 +57,7 @@ namespace Script.Model
 
         public string GetRenderName()
         {
-            return Global.GlobalData.Instance.RenderString(ItemName, _itemRarity);
+            return GlobalData.Instance.RenderString(ItemName, _itemRarity);
         }
         
     }

@@ -840,7 +840,7 @@ namespace Script.Model
         {
             //最低不应该低于2000灵石
             MenPai targetMp = GlobalData.Instance.MenPaiDic[targetId];
-            int h = System.Math.Abs(targetMp._friendship);
+            int h = Math.Abs(targetMp._friendship);
             int consumeHigh = 2000;
             if (h >= 15)
             {

@@ -1285,7 +1285,7 @@ namespace Script.Model
 
         public void ExtendFeatures(Role r1, Role r2)
         {
-            var r3 = UnityEngine.Random.Range(0f, 1f);
+            var r3 = Random.Range(0f, 1f);
             var i = 0.33f;
             var month = GlobalData.Instance.CommonInt["month"];
             if (r3 < i)
@@ -1298,7 +1298,7 @@ namespace Script.Model
                 }
             }
 
-            if (UnityEngine.Random.Range(0f, 1f) < i)
+            if (Random.Range(0f, 1f) < i)
             {
                 var feature2 = r2.FeatureIds[Random.Range(0, r2.FeatureIds.Count)];
                 if (month >= 1200 || feature2 <= 5000)

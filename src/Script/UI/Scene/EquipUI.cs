@@ -490,41 +490,41 @@ namespace Script.UI.Scene
                 switch (effect.type)
                 {
                     case ConsumableItemEffectType.先天体质:
-                        role.TiZhi = (int)CheckZiZhiOperate(role.TiZhi, role.TiZhi2, role.GetTotalZiZhi(), effect);
+                        role.TiZhi = CheckZiZhiOperate(role.TiZhi, role.TiZhi2, role.GetTotalZiZhi(), effect);
                         break;
                     case ConsumableItemEffectType.先天悟性:
-                        role.WuXing = (int)CheckZiZhiOperate(role.WuXing, role.WuXing2, role.GetTotalZiZhi(), effect);
+                        role.WuXing = CheckZiZhiOperate(role.WuXing, role.WuXing2, role.GetTotalZiZhi(), effect);
                         break;
                     case ConsumableItemEffectType.先天气力:
-                        role.QiLi = (int)CheckZiZhiOperate(role.QiLi, role.QiLi2, role.GetTotalZiZhi(), effect);
+                        role.QiLi = CheckZiZhiOperate(role.QiLi, role.QiLi2, role.GetTotalZiZhi(), effect);
                         break;
                     case ConsumableItemEffectType.先天灵巧:
-                        role.LingQiao = (int)CheckZiZhiOperate(role.LingQiao, role.LingQiao2, role.GetTotalZiZhi(), effect);
+                        role.LingQiao = CheckZiZhiOperate(role.LingQiao, role.LingQiao2, role.GetTotalZiZhi(), effect);
                         break;
                     case ConsumableItemEffectType.先天随机资质:
                         int rand = Random.Range(0, 4);
                         switch (rand)
                         {
                             case 0:
-                                role.TiZhi = (int)CheckZiZhiOperate(role.TiZhi, role.TiZhi2,
+                                role.TiZhi = CheckZiZhiOperate(role.TiZhi, role.TiZhi2,
                                     role.GetTotalZiZhi(), effect);
                                 GlobalUI.Instance.TipJs.ShowAlert("先天体质上升",
                                     null, true);
                                 break;
                             case 1:
-                                role.LingQiao = (int)CheckZiZhiOperate(role.LingQiao, role.LingQiao2,
+                                role.LingQiao = CheckZiZhiOperate(role.LingQiao, role.LingQiao2,
                                     role.GetTotalZiZhi(), effect);
                                 GlobalUI.Instance.TipJs.ShowAlert("先天灵巧上升",
                                     null, true);
                                 break;
                             case 2:
                                 role.WuXing = 
-                                    (int)CheckZiZhiOperate(role.WuXing, role.WuXing2, role.GetTotalZiZhi(), effect);
+                                    CheckZiZhiOperate(role.WuXing, role.WuXing2, role.GetTotalZiZhi(), effect);
                                 GlobalUI.Instance.TipJs.ShowAlert("先天悟性上升",
                                     null, true);
                                 break;
                             case 3:
-                                role.QiLi = (int)CheckZiZhiOperate(role.QiLi, role.QiLi2,
+                                role.QiLi = CheckZiZhiOperate(role.QiLi, role.QiLi2,
                                     role.GetTotalZiZhi(), effect);
                                 GlobalUI.Instance.TipJs.ShowAlert("先天气力上升",
                                     null, true);
@@ -533,16 +533,16 @@ namespace Script.UI.Scene
 
                         break;
                     case ConsumableItemEffectType.后天体质:
-                        role.TiZhi2 = (int)CheckZiZhiOperate(role.TiZhi2, role.TiZhi, role.GetTotalZiZhi(), effect);
+                        role.TiZhi2 = CheckZiZhiOperate(role.TiZhi2, role.TiZhi, role.GetTotalZiZhi(), effect);
                         break;
                     case ConsumableItemEffectType.后天悟性:
-                        role.WuXing2 = (int)CheckZiZhiOperate(role.WuXing2, role.WuXing, role.GetTotalZiZhi(), effect);
+                        role.WuXing2 = CheckZiZhiOperate(role.WuXing2, role.WuXing, role.GetTotalZiZhi(), effect);
                         break;
                     case ConsumableItemEffectType.后天气力:
-                        role.QiLi2 = (int)CheckZiZhiOperate(role.QiLi2, role.QiLi, role.GetTotalZiZhi(), effect);
+                        role.QiLi2 = CheckZiZhiOperate(role.QiLi2, role.QiLi, role.GetTotalZiZhi(), effect);
                         break;
                     case ConsumableItemEffectType.后天灵巧:
-                        role.LingQiao2 = (int)CheckZiZhiOperate(role.LingQiao2, role.LingQiao, role.GetTotalZiZhi(), effect);
+                        role.LingQiao2 = CheckZiZhiOperate(role.LingQiao2, role.LingQiao, role.GetTotalZiZhi(), effect);
                         break;
                     case ConsumableItemEffectType.灵气:
                         role.Lingqi = (int)DoOperate(role.Lingqi, effect);
@@ -584,7 +584,7 @@ namespace Script.UI.Scene
             return flag;
         }
 
-        private float CheckZiZhiOperate(int v1, int v2, int total, ItemEffect effect)
+        private int CheckZiZhiOperate(int v1, int v2, int total, ItemEffect effect)
         {
             int old = v1;
             v1 = (int)DoOperate(v1, effect);
@@ -648,7 +648,7 @@ namespace Script.UI.Scene
             }
 
             var price = (int)Mathf.Pow(rarity, 3) * 20;
-            if ((int)_item.ItemType == (int)ItemType.装备)
+            if (_item.ItemType == ItemType.装备)
             {
                 price = (int)(price * Mathf.Pow(1.2f, ((Equip)_item).Quality));
                 price = (int)(price * Mathf.Pow(1.1f, ((Equip)_item).Lv));
@@ -663,7 +663,7 @@ namespace Script.UI.Scene
 
         public void Upgrade()
         {
-            if ((int)_item.ItemType == (int)ItemType.装备)
+            if (_item.ItemType == ItemType.装备)
             {
                 var equip = (Equip)_item;
                 if (equip.Lv >= Equip.MaxUpGradeLv)

@@ -664,19 +664,19 @@ namespace Script.UI.Scene
                         switch (type)
                         {
                             case 1:
-                                _role.QiLi2 = (int)CheckZiZhiOperate(_role.QiLi2, _role.QiLi, _role.GetTotalZiZhi(), v);
+                                _role.QiLi2 = CheckZiZhiOperate(_role.QiLi2, _role.QiLi, _role.GetTotalZiZhi(), v);
                                 des = "【" + _role.Name + "】后天气力" + "提升" + v;
                                 break;
                             case 2:
-                                _role.TiZhi2 = (int)CheckZiZhiOperate(_role.TiZhi2, _role.TiZhi, _role.GetTotalZiZhi(), v);
+                                _role.TiZhi2 = CheckZiZhiOperate(_role.TiZhi2, _role.TiZhi, _role.GetTotalZiZhi(), v);
                                 des = "【" + _role.Name + "】后天体质" + "提升" + v;
                                 break;
                             case 3:
-                                _role.WuXing2 = (int)CheckZiZhiOperate(_role.WuXing2, _role.WuXing, _role.GetTotalZiZhi(), v);
+                                _role.WuXing2 = CheckZiZhiOperate(_role.WuXing2, _role.WuXing, _role.GetTotalZiZhi(), v);
                                 des = "【" + _role.Name + "】后天悟性" + "提升" + v;
                                 break;
                             case 4:
-                                _role.LingQiao2 = (int)CheckZiZhiOperate(_role.LingQiao2, _role.LingQiao, _role.GetTotalZiZhi(), v);
+                                _role.LingQiao2 = CheckZiZhiOperate(_role.LingQiao2, _role.LingQiao, _role.GetTotalZiZhi(), v);
                                 des = "【" + _role.Name + "】后天灵巧" + "提升" + v;
                                 break;
                         }
@@ -820,7 +820,7 @@ namespace Script.UI.Scene
             EndEvent();
         }
 
-        float CheckZiZhiOperate(int v1, int v2, int total, int value)
+        int CheckZiZhiOperate(int v1, int v2, int total, int value)
         {
             int old = v1;
             v1 += value;

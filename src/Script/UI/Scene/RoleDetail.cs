@@ -169,7 +169,7 @@ namespace Script.UI.Scene
             }
             else
             {
-                zhanli = role.ZhanLi.ToString() ?? "";
+                zhanli = role.ZhanLi.ToString();
             }
 
             textZhanli.text = zhanli;
@@ -366,7 +366,7 @@ namespace Script.UI.Scene
                 }
                 else
                 {
-                    zhanli = _role.ZhanLi.ToString() ?? "";
+                    zhanli = _role.ZhanLi.ToString();
                 }
 
                 textZhanli.text = zhanli;

@@ -39,8 +39,8 @@ namespace Script.UI.Scroller.CellViews
             HideAll();
             _data = data;
             textMenPaiName.text = data.Name;
-            textRank.text = data.Rank.ToString() ?? "";
-            textZhanLi.text = data.ZhanLi.ToString() ?? "";
+            textRank.text = data.Rank.ToString();
+            textZhanLi.text = data.ZhanLi.ToString();
             textFriendship.text = "友好：" + data.Friendship;
             textSurrender.text = "臣服：" + data.Surrender;
             textRoleNum.text = "人数：" + data.MemberList.Count;

@@ -21,7 +21,7 @@ namespace Script.UI.Scroller.Controller
 		{
 			Application.targetFrameRate = 60;
 			myScroller.Delegate = this;
-			_data = new List<Script.Scene.Scroller.LogData>();
+			_data = new List<LogData>();
 			GlobalUI.Instance.LogScrollerJs = this;
 		}
 
