@@ -249,24 +249,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Outline : Shadow
-    {
-        public override void ModifyMesh(VertexHelper vh)
-        {
-            if (!IsActive()) return;
-            var verts = new List<UIVertex>();
-            vh.GetUIVertexStream(verts);
-            int n = verts.Count, start = 0;
-            foreach (var (sx, sy) in new[] { (1, 1), (1, -1), (-1, 1), (-1, -1) })
-            {
-                ApplyShadow(verts, effectColor, start, start + n, effectDistance.x * sx, effectDistance.y * sy);
-                start += n;
-            }
-            vh.Clear();
-            vh.AddUIVertexTriangleStream(verts);
-        }
-    }
-
     // A public pool (Unity's own is internal): Get reuses a released element or makes a new one.
     public class ObjectPool<T> where T : new()
     {

@@ -8,7 +8,6 @@ using EnhancedUI.EnhancedScroller;
 using Script.Model;
 using UnityEngine.EventSystems;
 using Script.Global;
-using Outline2 = UnityEngine.UI.Outline;
 namespace Script.Scene.Scroller
 {
     public class BaseCellView : EnhancedScrollerCellView

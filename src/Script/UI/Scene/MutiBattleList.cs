@@ -5,7 +5,6 @@ using Script.UI;
 using Script.UI.Scroller.Controller;
 using UnityEngine;
 using UnityEngine.UI;
-using BattleHistoryLog = Script.Common.BattleHistoryLog;
 
 namespace Script.UI.Scene
 {
