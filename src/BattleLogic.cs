@@ -82,8 +82,7 @@ public class BattleLogic : Singleton<BattleLogic>
 
     public bool IsConfuse(BattleUnit originUnit, BattleUnit targetUnit, BattleSkill curSkill)
     {
-        var originConFuse = 0f;
-        originConFuse = CommonFuc.SetBaseStateAttrUp(308, originConFuse,
+        var originConFuse = CommonFuc.SetBaseStateAttrUp(308, 0f,
             originUnit);
         var targetConFuse = targetUnit.LvBonus;
         return Random.Range(0f, 1f) < originConFuse * targetConFuse;
@@ -91,8 +90,7 @@ public class BattleLogic : Singleton<BattleLogic>
 
     public bool IsBreak(BattleUnit originUnit, BattleUnit targetUnit, BattleSkill curSkill)
     {
-        var originConFuse = 0f;
-        originConFuse = CommonFuc.SetBaseStateAttrUp(308, originConFuse,
+        var originConFuse = CommonFuc.SetBaseStateAttrUp(308, 0f,
             originUnit);
         return Random.Range(0f, 1f) < originConFuse;
     }
@@ -645,8 +643,7 @@ public class BattleLogic : Singleton<BattleLogic>
         foreach (var v in curSkill.BaseInfo.attachSkills)
             if (Random.Range(0f, 1) < v.rate + extRate - attachTime * 0.2)
             {
-                result = new BattleSkill(v.skill, unit.Soul);
-                return result;
+                return new BattleSkill(v.skill, unit.Soul);
             }
 
         foreach (var v in unit.BattleSkills)
@@ -654,16 +651,14 @@ public class BattleLogic : Singleton<BattleLogic>
                 foreach (var vv in v.BaseInfo.attachSkills)
                     if (Random.Range(0f, 1) < vv.rate + extRate - attachTime * 0.1)
                     {
-                        result = new BattleSkill(vv.skill, unit.Soul);
-                        return result;
+                        return new BattleSkill(vv.skill, unit.Soul);
                     }
 
         foreach (var fid in unit.Soul.FeatureIds)
         foreach (var fAtt in GlobalData.Instance.PreloadFeature[fid].attachSkills)
             if (Random.Range(0f, 1) < fAtt.rate + extRate - attachTime * 0.1)
             {
-                result = new BattleSkill(fAtt.skill, unit.Soul);
-                return result;
+                return new BattleSkill(fAtt.skill, unit.Soul);
             }
 
         result = GetEquipAttachSkill(unit.Soul.Weapon, extRate, attachTime, unit.Soul);

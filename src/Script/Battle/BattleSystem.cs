@@ -1030,11 +1030,6 @@ namespace Script.Battle
             else
             {
                 var data = GlobalData.Instance.PreloadRole[iPlayer];
-                if (data.grade == 0)
-                {
-                    data.grade = 0;
-                }
-
                 player.Load(data);
             }
 
@@ -1047,11 +1042,6 @@ namespace Script.Battle
             else
             {
                 var data = GlobalData.Instance.PreloadRole[iEnemy];
-                if (data.grade == 0)
-                {
-                    data.grade = 0;
-                }
-
                 enemy.Load(data);
             }
 

@@ -89,11 +89,6 @@ namespace Script.Model
 
             if (id == 0)
             {
-                System.Collections.Generic.Dictionary<int, int> rateDict = new System.Collections.Generic.Dictionary<int, int>();
-                rateDict.Add(2, 60);
-                rateDict.Add(3, 30);
-                rateDict.Add(4, 8);
-                rateDict.Add(5, 2);
                 // 生成物品的稀有度
                 int level = 2;
                 float rate = Random.Range(0f, 100f);

@@ -528,8 +528,7 @@ namespace Script.Model
                 }
             }
 
-            string log = "";
-            log = $"派遣【{Name}】突袭了【{targetMenPai.Name}】" + res;
+            string log = $"派遣【{Name}】突袭了【{targetMenPai.Name}】" + res;
 
             LogData logData = new LogData()
             {
@@ -550,7 +549,6 @@ namespace Script.Model
         // 派遣门派弟子挑战神兽
         public void SendChallengeShenShou(bool show = false)
         {
-            MenPai mp = this;
             float minBattleStatus = BattleSystem.MinBattleStatusNormal;
 
             if (!IsPlayer())
@@ -588,7 +586,7 @@ namespace Script.Model
                     if (battleHistoryLog.WinTimes >= 0)
                     {
                         isWin = true;
-                        text = $"【{mp.Name}】弟子【{thisAttacker.Name}】战胜了神兽,神兽离开了";
+                        text = $"【{Name}】弟子【{thisAttacker.Name}】战胜了神兽,神兽离开了";
                         int id = bossData.curBossId;
                         List<DropInfo> drops = GlobalData.Instance.PreloadRole[id].GetDrops(boss.Lv);
                         foreach (var info in drops)

@@ -254,12 +254,6 @@ namespace Script.Model
             {
                 if (!GlobalData.Instance.PreloadFeature.ContainsKey(featureId))
                 {
-                    var str = "";
-                    foreach (var feature in GlobalData.Instance.PreloadFeature)
-                    {
-                        str += feature.Key + ",";
-                    }
-
                     Debug.LogError("特性错误：" + featureId);
                 }
 
@@ -361,8 +355,7 @@ namespace Script.Model
             {
                 QiYun += (int)value;
                 if (QiYun < -4) QiYun = -4;
-                if (QiYun > 5) QiYun = 4;
-                else if (QiYun > 4) QiYun = 4;
+                if (QiYun > 4) QiYun = 4;
             }
         }
 
@@ -1156,8 +1149,7 @@ namespace Script.Model
             var r = Random.Range(0, 100);
             var hurtType = HurtTypeNone;
 
-            var i = 0;
-            if (r < 10 + i)
+            if (r < 10)
             {
                 var num = MaxAge / 5;
                 MaxAge -= num;
@@ -1170,7 +1162,7 @@ namespace Script.Model
 
                 hurtType = HurtTypeZhong;
             }
-            else if (r < 40 + i)
+            else if (r < 40)
             {
                 var num = MaxAge / 10;
                 MaxAge -= num;
