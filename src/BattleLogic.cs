@@ -22,9 +22,9 @@ public class BattleLogic : Singleton<BattleLogic>
         { SkillElement.无, 6 }
     };
 
-    private readonly List<int> extTextTypeBefore1 = new List<int> { 308, 323, 324 };
-    private readonly List<int> extTextTypeIng1 = new List<int> { 310, 311, 320, BattleExtLog.StateTypeId };
-    private readonly List<int> extTextTypeAfter1 = new List<int> { 0, 304, 315, 317, 318, 342 };
+    private readonly List<int> extTextTypeBefore = new List<int> { 308, 323, 324 };
+    private readonly List<int> extTextTypeDuring = new List<int> { 310, 311, 320, BattleExtLog.StateTypeId };
+    private readonly List<int> extTextTypeAfter = new List<int> { 0, 304, 315, 317, 318, 342 };
 
     public double DamageExpression(BattleUnit originUnit, BattleSkill curSkill)
     {
@@ -273,7 +273,7 @@ public class BattleLogic : Singleton<BattleLogic>
             var originHpTxt = "<color=green>[hp:" + log.OriginHp + "]</color>";
 
             var skillDamageTxt = "使用了";
-            var hitHitCriTxt = "";
+            var hitCriTxt = "";
             var extTxt = "";
 
             if (log.AttachTime > 0)
@@ -295,13 +295,13 @@ public class BattleLogic : Singleton<BattleLogic>
                 }
 
                 if (extLog.Type == 327) extTxt = "<color=red>(被格挡)</color>";
-                if (extTextTypeBefore1.Contains(extLog.Type))
+                if (extTextTypeBefore.Contains(extLog.Type))
                     battleLog += extLog.Des;
             }
 
             if (log.IsEva)
             {
-                hitHitCriTxt = "，被对方<color=blue>闪避</color>了";
+                hitCriTxt = "，被对方<color=blue>闪避</color>了";
             }
             else
             {
@@ -311,18 +311,18 @@ public class BattleLogic : Singleton<BattleLogic>
                 {
                     if (log.DamageType == SkillTypes.护盾)
                     {
-                        hitHitCriTxt = "，增加<color=green><size=30>" + log.DamageValue + "</size></color>灵气护盾";
+                        hitCriTxt = "，增加<color=green><size=30>" + log.DamageValue + "</size></color>灵气护盾";
                     }
                     else if (log.DamageValue < 0)
                     {
-                        hitHitCriTxt = "，恢复了<color=green><size=30>" + -log.DamageValue +
+                        hitCriTxt = "，恢复了<color=green><size=30>" + -log.DamageValue +
                                        "</size></color>生命";
                     }
                     else
                     {
-                        hitHitCriTxt = extInfo;
+                        hitCriTxt = extInfo;
                         if (!log.IsSelf)
-                            hitHitCriTxt += "，造成了<color=red><size=30>" + log.DamageValue +
+                            hitCriTxt += "，造成了<color=red><size=30>" + log.DamageValue +
                                             "</size></color>" + "<color=red>暴击</color>伤害";
                     }
                 }
@@ -330,17 +330,17 @@ public class BattleLogic : Singleton<BattleLogic>
                 {
                     if (log.DamageType == SkillTypes.护盾)
                     {
-                        hitHitCriTxt = "，增加<color=green><size=30>" + log.DamageValue + "</size></color>灵气护盾";
+                        hitCriTxt = "，增加<color=green><size=30>" + log.DamageValue + "</size></color>灵气护盾";
                     }
                     else if (log.DamageValue < 0)
                     {
-                        hitHitCriTxt = "，恢复了<color=green>" + -log.DamageValue + "</color>生命";
+                        hitCriTxt = "，恢复了<color=green>" + -log.DamageValue + "</color>生命";
                     }
                     else
                     {
-                        hitHitCriTxt = extInfo;
+                        hitCriTxt = extInfo;
                         if (!log.IsSelf)
-                            hitHitCriTxt += "，造成了<color=red>" + log.DamageValue + "</color>伤害";
+                            hitCriTxt += "，造成了<color=red>" + log.DamageValue + "</color>伤害";
                     }
                 }
             }
@@ -349,16 +349,16 @@ public class BattleLogic : Singleton<BattleLogic>
             if (log.ComboTime > 1) comboTxt = "(" + log.ComboTime + ")";
             battleLog += originUnitName + originHpTxt + skillDamageTxt +
                          GlobalData.Instance.RenderString(roleSkill.skillName, roleSkill.itemRarity) +
-                         comboTxt + extTxt + hitHitCriTxt;
+                         comboTxt + extTxt + hitCriTxt;
             foreach (var extLog in log.ExtLogs)
-                if (extTextTypeIng1.Contains(extLog.Type))
+                if (extTextTypeDuring.Contains(extLog.Type))
                     battleLog += extLog.Des;
             battleLog += log.TestLog;
             battleLog += "\n";
         }
 
         foreach (var extLog in log.ExtLogs)
-            if (extTextTypeAfter1.Contains(extLog.Type))
+            if (extTextTypeAfter.Contains(extLog.Type))
                 battleLog += extLog.Des;
 
         battleLog = battleLog.Replace(BattleExtLog.PlaceHolderTargetName, targetUnitName);
@@ -437,11 +437,11 @@ public class BattleLogic : Singleton<BattleLogic>
     public void SetZuzhou(BattleUnit originUnit, BattleUnit targetUnit, List<BattleSkillLog> skillLogs)
     {
         //诅咒
-        float ex4 = CommonFuc.SetBaseAttrUp(318, 0f, originUnit.Soul) *
+        float curseRate = CommonFuc.SetBaseAttrUp(318, 0f, originUnit.Soul) *
                     (1 - CommonFuc.SetBaseAttrUp(325, 0f, targetUnit.Soul));
-        if (ex4 > 0f)
+        if (curseRate > 0f)
         {
-            var value = (int)(targetUnit.MaxHp * ex4);
+            var value = (int)(targetUnit.MaxHp * curseRate);
             if (value > targetUnit.CurrentHp) value = targetUnit.CurrentHp;
             if (value > originUnit.Atk * 10) value = originUnit.Atk * 10;
             targetUnit.CurrentHp -= value;

@@ -20,11 +20,11 @@ public class Tile : MonoBehaviour
     public void Show()
     {
         transform.Find("grade").GetComponent<TextMesh>().text = Info.Grade + "级";
-        transform.Find("type").GetComponent<TextMesh>().text = GETType();
-        GetComponent<SpriteRenderer>().color = GETColor();
+        transform.Find("type").GetComponent<TextMesh>().text = GetTypeName();
+        GetComponent<SpriteRenderer>().color = GetColor();
     }
 
-    private string GETType()
+    private string GetTypeName()
     {
         switch (Info.Type)
         {
@@ -45,7 +45,7 @@ public class Tile : MonoBehaviour
         return "";
     }
 
-    private Color GETColor()
+    private Color GetColor()
     {
         switch (Info.Type)
         {
@@ -68,7 +68,7 @@ public class Tile : MonoBehaviour
     {
         var data = new Dictionary<string, string>();
         data["grade"] = Info.Grade + "";
-        data["type"] = GETType();
+        data["type"] = GetTypeName();
         GlobalUI.Instance.MapInfoJs.showInfo(data);
     }
 }

@@ -59,7 +59,7 @@ namespace Game.Tests
         static void Pick(Role r)
         {
             Opens("MemberList", "call Event ChooseRole");
-            Opens("MemberList", $"click MemberList/Scroller/Member{Data.CurRoLes.IndexOf(r)}/btnSelect", false);
+            Opens("MemberList", $"click MemberList/Scroller/Member{Data.CurRoles.IndexOf(r)}/btnSelect", false);
             Assert.Equal(r.Name, Txt("Event/roleText"));
         }
 

@@ -43,10 +43,10 @@ namespace Game.Tests
         {
             Scene.Get<MemberList>("MemberList").ShowByType(type, Player.Id, select ?? (_ => { }));
             Scene.Step(); // a first showing starts the list's scroller
-            return Data.CurRoLes.ToList();
+            return Data.CurRoles.ToList();
         }
 
-        static string Row(Role r) => "MemberList/Scroller/Member" + Data.CurRoLes.IndexOf(r);
+        static string Row(Role r) => "MemberList/Scroller/Member" + Data.CurRoles.IndexOf(r);
 
         const string M = "MenPaiList/Scroller/MenPai";
         static string Sect(MenPai mp) => M + Enumerable.Range(0, Rows("MenPaiList")).First(i => Txt(M + i + "/textMenPaiName") == mp.Name);
@@ -61,7 +61,7 @@ namespace Game.Tests
             Start();
             Player.AddRandomNum(1, 4);
             Assert.Contains("opened: MemberList", Run($"call MemberList ShowByType 查看 {Player.Id}"));
-            var rows = Data.CurRoLes;
+            var rows = Data.CurRoles;
             Assert.Equal(Player.MemberList.OrderBy(i => i), rows.Select(r => r.RoleId).OrderBy(i => i));
             Assert.Equal(5, Rows("MemberList"));
             var innate = rows.Select(r => r.QiLi + r.TiZhi + r.WuXing + r.LingQiao).ToList();
@@ -164,7 +164,7 @@ namespace Game.Tests
             foreach (var mp in Data.MenPaiDic.Values.Where(m => m.IsShow && !m.IsPlayer())) mp.AddRandomNum(2, 2);
             Run("call MemberList/Scroller ShowRank");
             Assert.Equal(20, Rows("MemberList"));
-            Assert.Equal(Data.RoleIndex.Values.Select(r => r.ZhanLi).OrderByDescending(v => v).Take(20), Data.CurRoLes.Select(r => r.ZhanLi));
+            Assert.Equal(Data.RoleIndex.Values.Select(r => r.ZhanLi).OrderByDescending(v => v).Take(20), Data.CurRoles.Select(r => r.ZhanLi));
             Assert.False(Scene.Find("MemberList/Scroller/Member0/btnSelect").activeSelf);
         }
 
@@ -201,8 +201,8 @@ namespace Game.Tests
             t.Surrender = -150; seen.Add(t.Surrender);
             t.SetSurrender(95); t.ChangeSurrender(10); seen.Add(t.Surrender);
             t.ChangeSurrender(-300); seen.Add(t.Surrender);
-            t.SetFriendShip(-95); t.ChangeSetFriendShip(-10); seen.Add(t.Friendship);
-            t.ChangeSetFriendShip(300); seen.Add(t.Friendship);
+            t.SetFriendShip(-95); t.ChangeFriendShip(-10); seen.Add(t.Friendship);
+            t.ChangeFriendShip(300); seen.Add(t.Friendship);
             Assert.Equal(new[] { 100, -100, 100, -100, -100, 100 }, seen);
 
             (Player.ZhanLi, t.ZhanLi, Player.LingShi) = (1000, 500, 100000);
@@ -274,7 +274,7 @@ namespace Game.Tests
             Assert.DoesNotContain("MemberList", r + Run($"click {Sect(Player)}"));
             t.Surrender = 50;
             Assert.Contains("opened: MemberList", Run($"click {Sect(t)}"));
-            Assert.Equal(t.MemberList, Data.CurRoLes.Select(x => x.RoleId));
+            Assert.Equal(t.MemberList, Data.CurRoles.Select(x => x.RoleId));
             Assert.False(On("MemberList/Scroller/Member0/btnSelect"));
 
             t.Surrender = 0;
@@ -314,7 +314,7 @@ namespace Game.Tests
             Player.AddRandom();
             Run($"call MemberList ShowByType 查看 {Player.Id}");
             Run("click MemberList/Scroller/Member0");
-            var r = Data.CurRoLes[0];
+            var r = Data.CurRoles[0];
             Assert.Equal((r.Name, $"寿命：{r.Age} / {r.MaxAge}", "90%", "驱逐"), (Txt("RoleDetail/textName"), Txt("RoleDetail/textAge"), Txt("RoleDetail/textTuPoRate"), Txt("RoleDetail/btnQuit/Text")));
             Assert.StartsWith("与本门关系：0\n\n师傅：无\n", Txt("RoleDetail/textRelation"));
             Run("click RoleDetail/skill1");
@@ -543,7 +543,7 @@ namespace Game.Tests
             Assert.Equal(new[] { pupil.RoleId }, master.Pupils);
             Assert.Equal(master.RoleId, pupil.Master);
             Run("click Relation/btnRole2");
-            Assert.DoesNotContain(pupil, Data.CurRoLes); // has a master now
+            Assert.DoesNotContain(pupil, Data.CurRoles); // has a master now
         }
 
         [Fact]

@@ -123,7 +123,7 @@ namespace Game.Tests
             {
                 Scene.Get<EquipUI>("Equip").ShowConsumableItem((ConsumableItem)house.GetItem(1204));
                 Run("click Equip/btnUse");
-                return Run($"click MemberList/Scroller/Member{Data.CurRoLes.IndexOf(r)}/btnSelect");
+                return Run($"click MemberList/Scroller/Member{Data.CurRoles.IndexOf(r)}/btnSelect");
             }
             Assert.Contains("toast: 该资质已达上限", Use());
             Assert.Equal((140, 10), (r.QiLi, r.QiLi2)); // one attribute at most MaxSingleAttrValue 150

@@ -666,11 +666,11 @@ namespace Script.Battle
             skillLog.OriginUnit = originUnit;
             skillLog.TargetUnit = targetUnit;
 
-            float weiM = Random.Range(0f, 1);
+            float paralysisRoll = Random.Range(0f, 1);
             // Paralysis needs a positive attribute 321 and then a 35% roll; the skill is lost and
             // the log notes it.
             if (CommonFuc.SetBaseStateAttrUp(321, 0, originUnit) > 0
-                && weiM < 0.35)
+                && paralysisRoll < 0.35)
             {
                 skillLog.ExtLogs.Add(new BattleExtLog("<color=red>麻痹</color>了，无法使用", 0, 321, 0));
                 skillLogs.Add(skillLog);
@@ -783,10 +783,10 @@ namespace Script.Battle
 
                 // Reflection is capped at the target's max HP and then at the caster's current HP,
                 // so a reflected hit can bring the caster to 0 but no further.
-                var refelectRate = CommonFuc.SetBaseStateAttrUp(311, 0, targetUnit) * targetUnit.LvBonus;
-                if (refelectRate > 0)
+                var reflectRate = CommonFuc.SetBaseStateAttrUp(311, 0, targetUnit) * targetUnit.LvBonus;
+                if (reflectRate > 0)
                 {
-                    var reflectValue = (int)(damageValue * refelectRate);
+                    var reflectValue = (int)(damageValue * reflectRate);
                     if (reflectValue > 0)
                     {
                         if (reflectValue > targetUnit.MaxHp)
@@ -1161,18 +1161,18 @@ namespace Script.Battle
             }
 
             // Skill slots work the same way, with unused ones hidden up to slot 7.
-            var index1 = 1;
+            var skillIndex = 1;
             foreach (int skillId in unit.Soul.SkillIds)
             {
-                go.transform.Find("Skill/PanelSkill/Panel/Skill" + index1).gameObject.SetActive(true);
+                go.transform.Find("Skill/PanelSkill/Panel/Skill" + skillIndex).gameObject.SetActive(true);
                 RoleSkill skill = GlobalData.Instance.PreloadSkill[skillId];
-                go.transform.Find("Skill/PanelSkill/Panel/Skill" + index1).GetComponent<Text>().text =
+                go.transform.Find("Skill/PanelSkill/Panel/Skill" + skillIndex).GetComponent<Text>().text =
                     GlobalData.Instance.RenderString(skill.skillName,
                         skill.itemRarity);
-                index1++;
+                skillIndex++;
             }
 
-            for (var i = index1; i <= 7; i++)
+            for (var i = skillIndex; i <= 7; i++)
             {
                 go.transform.Find("Skill/PanelSkill/Panel/Skill" + i).gameObject.SetActive(false);
             }

@@ -255,9 +255,9 @@ namespace Script.Common {
 
         public static string GetTime(int time)
         {
-            int year = time / 12; ;
-            int mounth = time - year * 12;
-            return year.ToString() + "年" + (mounth!=0?(mounth.ToString() + "个月"):"");
+            int year = time / 12;
+            int month = time - year * 12;
+            return year.ToString() + "年" + (month!=0?(month.ToString() + "个月"):"");
         }
 
         private static float EquipUp(int type, float value, Equip equip)

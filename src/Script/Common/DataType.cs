@@ -86,14 +86,14 @@ namespace Script.Common
         public ItemUseLimitType type;
         public ItemLimitOperate operate;
         public float value;
-    };
+    }
     [Serializable]
     public class ItemEffect
     {
         public ConsumableItemEffectType type;
         public OperatorStr operate;
         public float value;
-    };
+    }
 
     [Serializable]
     public class PetLvAttr

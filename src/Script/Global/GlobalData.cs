@@ -32,7 +32,7 @@ namespace Script.Global
         public Dictionary<int, Sprite> PreloadSprite = new Dictionary<int, Sprite>();
         public CommonSaveData CommonSave;
         public GlobalSaveData GlobalSave;
-        public List<Role> CurRoLes;
+        public List<Role> CurRoles;
         private const string CommonIntWorldLevel = "worldLevel";
         public TileInfo[,] Maps;
         public bool StopTime = false;

@@ -159,10 +159,10 @@ namespace Script.Model
                         float rate = (float)result.weight / (float)sum;
                         
                         float base_value = result.addition == 0 ? 1 : result.addition;
-                        string random_key = result.type.ToString();
-                        if (random_key == "次级事件")
-                            random_key = "其他";
-                        string trans_key = random_key+"@"+base_value;
+                        string typeKey = result.type.ToString();
+                        if (typeKey == "次级事件")
+                            typeKey = "其他";
+                        string trans_key = typeKey+"@"+base_value;
                         
                         resultDict.TryAdd(trans_key, 0);
                         resultDict[trans_key] += rate;

@@ -130,7 +130,7 @@ namespace Script.Model
                 _friendship = -100;
             }
         }
-        public void ChangeSetFriendShip(int v)
+        public void ChangeFriendShip(int v)
         {
             _friendship += v;
             if (_friendship > 100)
@@ -357,19 +357,19 @@ namespace Script.Model
             string tips = "";
             if (targetMenPai.Id != MozuMenpaiID && Id != MozuMenpaiID)
             {
-                float winRate = (defIndex - atkIndex);
+                float winMargin = (defIndex - atkIndex);
                 if ((float)defIndex / atkIndex > 2) // 突袭失败变更较大
                 {
-                    winRate *= 1.5f;
+                    winMargin *= 1.5f;
                 }
-                addSurrender = (int)(winRate / 1.8);
+                addSurrender = (int)(winMargin / 1.8);
                 
             }
             string log = "";
 
             if (isPlayer)
             {
-                targetMenPai.ChangeSetFriendShip(-10);
+                targetMenPai.ChangeFriendShip(-10);
                 targetMenPai.ChangeSurrender(addSurrender);
                 if (addSurrender < 0)
                 {
@@ -668,7 +668,7 @@ namespace Script.Model
             }
             if (IsPlayer())
             {
-                targetMp.ChangeSetFriendShip(-2);
+                targetMp.ChangeFriendShip(-2);
                 text += "，友好度下降2";
             }
 
@@ -870,7 +870,7 @@ namespace Script.Model
                     return;
                 }
                 _lingShi -= consume;
-                targetMp.ChangeSetFriendShip(5);
+                targetMp.ChangeFriendShip(5);
                 targetMp._lingShi += consume;
                 GlobalUI.Instance.MainJs.ShowToast("友好度上升5");
                 GlobalUI.Instance.MenPaiListJs.scrollerController.Reload();

@@ -79,14 +79,14 @@ namespace Script.Model
         {
             var info = GlobalData.Instance.PreloadPet[ItemId];
 
-            var features = new List<RoleSkill>();
+            var skills = new List<RoleSkill>();
 
             foreach (var a in info.petAttr)
             {
-                if (_itemRarity >= a.rarity) features = a.skills;
+                if (_itemRarity >= a.rarity) skills = a.skills;
             }
 
-            return features;
+            return skills;
         }
 
         //强化宠物

@@ -519,29 +519,29 @@ namespace Script.Model
         {
             var lv = _lv + upRate;
             var skill = ScriptableObject.CreateInstance<RoleSkill>();
-            var l = lv * 8f / (SkillIds.Count + 1);
-            var l2 = lv * 3.5f / (SkillIds.Count + 1);
-            var l3 = (double)lv / 2.5;
-            var l4 = (double)lv / 50;
-            if (GlobalData.Instance.CommonInt["month"] < 120) l4 = 0;
+            var rate2 = lv * 8f / (SkillIds.Count + 1);
+            var rate3 = lv * 3.5f / (SkillIds.Count + 1);
+            var rate4 = (double)lv / 2.5;
+            var rate5 = (double)lv / 50;
+            if (GlobalData.Instance.CommonInt["month"] < 120) rate5 = 0;
             var r = Random.Range(0, 100f);
-            var sl = 0;
-            if (r <= l4)
-                sl = 5;
-            else if (r <= l3)
-                sl = 4;
-            else if (r <= l2)
-                sl = 3;
-            else if (r <= l) sl = 2;
+            var rarity = 0;
+            if (r <= rate5)
+                rarity = 5;
+            else if (r <= rate4)
+                rarity = 4;
+            else if (r <= rate3)
+                rarity = 3;
+            else if (r <= rate2) rarity = 2;
 
-            if (sl != 0)
+            if (rarity != 0)
             {
                 var learnList = new List<RoleSkill>();
                 foreach (var s in GlobalData.Instance.PreloadSkill)
                 {
                     if (!s.Value.canGet) continue;
                     if (LingGen.Contains(s.Value.element.ToString()) || s.Value.element == SkillElement.顿悟)
-                        if (s.Value.itemRarity == sl && !SkillIds.Contains(s.Key))
+                        if (s.Value.itemRarity == rarity && !SkillIds.Contains(s.Key))
                             learnList.Add(s.Value);
                 }
 
@@ -1277,10 +1277,10 @@ namespace Script.Model
 
         public void ExtendFeatures(Role r1, Role r2)
         {
-            var r3 = Random.Range(0f, 1f);
-            var i = 0.33f;
+            var roll = Random.Range(0f, 1f);
+            var inheritRate = 0.33f;
             var month = GlobalData.Instance.CommonInt["month"];
-            if (r3 < i)
+            if (roll < inheritRate)
             {
                 var feature1 = r1.FeatureIds[Random.Range(0, r1.FeatureIds.Count)];
                 if (month >= 1200 || feature1 <= 5000)
@@ -1290,7 +1290,7 @@ namespace Script.Model
                 }
             }
 
-            if (Random.Range(0f, 1f) < i)
+            if (Random.Range(0f, 1f) < inheritRate)
             {
                 var feature2 = r2.FeatureIds[Random.Range(0, r2.FeatureIds.Count)];
                 if (month >= 1200 || feature2 <= 5000)

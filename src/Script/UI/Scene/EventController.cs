@@ -522,8 +522,8 @@ namespace Script.UI.Scene
                 featureRarity = 5;
             }
             
-            var skillRarityList = GlobalData.Instance.GetAllPreloadList(GlobalData.Instance.PreloadFeature, v => v.ItemRarity, v => v.index < 6000);
-            return skillRarityList[featureRarity][UnityEngine.Random.Range(0, skillRarityList[featureRarity].Count)];
+            var featureRarityList = GlobalData.Instance.GetAllPreloadList(GlobalData.Instance.PreloadFeature, v => v.ItemRarity, v => v.index < 6000);
+            return featureRarityList[featureRarity][UnityEngine.Random.Range(0, featureRarityList[featureRarity].Count)];
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace Script.UI.Scene
             { 9, 140 },
         };
 
-        int baseLvComsume = 100;
+        int baseLvConsume = 100;
 
         float _time = GlobalData.Instance.MonthTime;
         List<Role> _roleList;
@@ -181,7 +181,7 @@ namespace Script.UI.Scene
 
         public int GetMaxProgress(int lv)
         {
-            return (int)(BaseLv[lv] * baseLvComsume * (_lv < BaseLv[lv] ? System.Math.Pow(1.2, (BaseLv[lv] - _lv)) : 1) * (lv < 3 ? 0.2 : 1));
+            return (int)(BaseLv[lv] * baseLvConsume * (_lv < BaseLv[lv] ? System.Math.Pow(1.2, (BaseLv[lv] - _lv)) : 1) * (lv < 3 ? 0.2 : 1));
         }
 
         public double GetSuccessRate(int lv)

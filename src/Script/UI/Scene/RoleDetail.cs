@@ -396,7 +396,7 @@ namespace Script.UI.Scene
 
         public void Next(int type)
         {
-            List<Role> roles = GlobalData.Instance.CurRoLes;
+            List<Role> roles = GlobalData.Instance.CurRoles;
             if (roles == null || roles.Count < 2)
             {
                 return;
@@ -428,7 +428,7 @@ namespace Script.UI.Scene
                     }
                 }
 
-                ShowRoleDetail(GlobalData.Instance.CurRoLes[index]);
+                ShowRoleDetail(GlobalData.Instance.CurRoles[index]);
             }
         }
 

@@ -79,7 +79,7 @@ namespace Script.UI.Scroller.Controller
         {
             SortByType(GlobalData.Instance.CommonSave.SortType);
             myScroller.ReloadData();
-            GlobalData.Instance.CurRoLes = _data;
+            GlobalData.Instance.CurRoles = _data;
         }
 
         public void ShowRank()
@@ -94,7 +94,7 @@ namespace Script.UI.Scroller.Controller
             var length = System.Math.Min(_data.Count, 20);
             _data = _data.GetRange(0,length);
             myScroller.ReloadData();
-            GlobalData.Instance.CurRoLes = _data;
+            GlobalData.Instance.CurRoles = _data;
         }
 
         private void LoadData(int mid)
