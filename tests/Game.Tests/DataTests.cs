@@ -11,7 +11,7 @@ namespace Game.Tests
     public class DataTests : GameTest
     {
         [Fact]
-        public void Job01_Start_LoadsEveryIdTheCodeNames()
+        public void Start_LoadsEveryIdTheCodeNames()
         {
             Assert.Equal(Enumerable.Range(1, 9), Data.PreloadSprite.Keys.OrderBy(k => k));
             Assert.All(new[] { 1101, 1102, 1103, 1104, 2101, 2105, 3102 }, id => Assert.Contains(id, Data.PreloadSkill.Keys));

@@ -1,4 +1,4 @@
-// Jobs 7 events, 8 daily tasks, 9 battle panel, 10 multi-battle list, and the event rules, through the panels.
+// Events, daily tasks, the battle panel, the multi-battle list, and the event rules, through the panels.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,7 +84,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job7_Events_ListShowChooseRoleOptionQuit()
+        public void Events_ListShowChooseRoleOptionQuit()
         {
             StartGame();
             var r = Player.AddRandom();
@@ -109,7 +109,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job8_DailyTasks_ListCountDoOneAndTip()
+        public void DailyTasks_ListCountDoOneAndTip()
         {
             Start();
             Opens("Daily", "call Daily Show");
@@ -367,7 +367,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job9_Battle_FightPanelLogRoleInfoAndTest()
+        public void Battle_FightPanelLogRoleInfoAndTest()
         {
             Start();
             var me = Me;
@@ -392,7 +392,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job10_MutiBattleList_RowsAndOneBattlesLog()
+        public void MutiBattleList_RowsAndOneBattlesLog()
         {
             Start();
             var logs = new List<BattleHistoryLog>();

@@ -1,4 +1,4 @@
-// Jobs 15–19, 21–23, 26, 28 of DESIGN.md (items, production, buildings, world, market, map, outlines).
+// Items, production, buildings, the world, the market, the map and text outlines.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,7 +50,7 @@ public class ItemAndWorldTests : GameTest
     static int Price(Equip e) => (int)((int)((int)Mathf.Pow(e.ItemRarity, 3f) * 20 * Mathf.Pow(1.2f, e.Quality)) * Mathf.Pow(1.1f, e.Lv));
 
     [Fact]
-    public void Job15_Storehouse_TabsStackingBatchSell()
+    public void Storehouse_TabsStackingBatchSell()
     {
         StartGame();
         Run("call StoreHouse ShowListByInt 33");
@@ -129,7 +129,7 @@ public class ItemAndWorldTests : GameTest
     }
 
     [Fact]
-    public void Job16_ItemDetail_GiveAndTakeAWeapon()
+    public void ItemDetail_GiveAndTakeAWeapon()
     {
         StartGame();
         var hero = Member();
@@ -309,7 +309,7 @@ public class ItemAndWorldTests : GameTest
     }
 
     [Fact]
-    public void Job17_Forging_QueueAndMonthlyProduce()
+    public void Forging_QueueAndMonthlyProduce()
     {
         StartGame();
         Data.MonthTime = 0.3f;
@@ -328,7 +328,7 @@ public class ItemAndWorldTests : GameTest
     }
 
     [Fact]
-    public void Job18_Alchemy_QueueAndMonthlyProduce()
+    public void Alchemy_QueueAndMonthlyProduce()
     {
         StartGame();
         Data.MonthTime = 0.3f;
@@ -394,7 +394,7 @@ public class ItemAndWorldTests : GameTest
     }
 
     [Fact]
-    public void Job19_Buildings_UpgradeTheHall()
+    public void Buildings_UpgradeTheHall()
     {
         StartGame();
         Run("call DaDian ShowDaDian");
@@ -438,7 +438,7 @@ public class ItemAndWorldTests : GameTest
     }
 
     [Fact]
-    public void Job21_WorldBoss_ChallengeWinDrops()
+    public void WorldBoss_ChallengeWinDrops()
     {
         StartGame();
         var hero = Champion(Member());
@@ -504,7 +504,7 @@ public class ItemAndWorldTests : GameTest
     }
 
     [Fact]
-    public void Job22_DemonRealm_GateSummonRaid()
+    public void DemonRealm_GateSummonRaid()
     {
         StartGame();
         Run("call World ShowByType 1");
@@ -559,7 +559,7 @@ public class ItemAndWorldTests : GameTest
     }
 
     [Fact]
-    public void Job23_Market_BuyPricedByRarity_RefusedWhenShort_AdGivesOne()
+    public void Market_BuyPricedByRarity_RefusedWhenShort_AdGivesOne()
     {
         StartGame();
         Run("call Market Reload");
@@ -577,7 +577,7 @@ public class ItemAndWorldTests : GameTest
     }
 
     [Fact]
-    public void Job26_WorldMap_TilesSectsClickDrag()
+    public void WorldMap_TilesSectsClickDrag()
     {
         StartGame();
         Run("call World ShowByType 0");
@@ -647,7 +647,7 @@ public class ItemAndWorldTests : GameTest
     }
 
     [Fact]
-    public void Job28_TextOutline_Outline8Copies()
+    public void TextOutline_Outline8Copies()
     {
         var all = Apply(Effect<Outline8>());
         Assert.Equal(9 * 6, all.Count);

@@ -1,4 +1,4 @@
-// Jobs 11 member list, 12 sect list, 13 role detail, 14 skill learning, 20 relations, through the panels.
+// Member list, sect list, role detail, skill learning and relations, through the panels.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,7 +56,7 @@ namespace Game.Tests
         static int Res(MenPai m) => m.LingShi + m.ShouDan + m.YaoCao;
 
         [Fact]
-        public void Job11_MemberList_SortedRows_SelectAndOpenDetail()
+        public void MemberList_SortedRows_SelectAndOpenDetail()
         {
             Start();
             Player.AddRandomNum(1, 4);
@@ -80,7 +80,7 @@ namespace Game.Tests
 
         // The first event's 广开山门 sends a newcomer to the 新弟子 list; its row opens its detail and its select takes it in.
         [Fact]
-        public void Job07_NewDisciples_TakenInFromTheList()
+        public void NewDisciples_TakenInFromTheList()
         {
             StartGame();
             Run("wait 1");
@@ -169,7 +169,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job12_SectList_RanksAndGift()
+        public void SectList_RanksAndGift()
         {
             Start();
             Assert.Contains("opened: MenPaiList", Run("call MenPaiList ShowListByType 查看"));
@@ -308,7 +308,7 @@ namespace Game.Tests
         static void Detail(Role r) => Scene.Get<RoleDetail>("RoleDetail").ShowRoleDetail(r);
 
         [Fact]
-        public void Job13_RoleDetail_ShowsRoleAndButtonsAct()
+        public void RoleDetail_ShowsRoleAndButtonsAct()
         {
             Start();
             Player.AddRandom();
@@ -445,7 +445,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job14_SkillLearning_PillTeachesMasterSkill()
+        public void SkillLearning_PillTeachesMasterSkill()
         {
             Start();
             var (pupil, _) = Pair();
@@ -490,7 +490,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job20_Relation_MarriageThenChildThroughTheClock()
+        public void Relation_MarriageThenChildThroughTheClock()
         {
             Start();
             Role man = Member(1), woman = Member(0);

@@ -1,4 +1,4 @@
-// Rules under jobs 11-14 and 20: realm growth, the breakthrough gate, traits, member and aptitude caps.
+// Role rules: realm growth, the breakthrough gate, traits, member and aptitude caps.
 using System.Collections.Generic;
 using System.Linq;
 using Host;

@@ -1,4 +1,4 @@
-// Saves (DESIGN.md job 27): the yearly auto-save, the separate save file with its twenty-year limit,
+// Saves: the yearly auto-save, the separate save file with its twenty-year limit,
 // and what a round trip through a save keeps.
 using System.IO;
 using System.Linq;
@@ -14,7 +14,7 @@ namespace Game.Tests
         string SaveFile => Path.Combine(SaveDir, "xxSaveFile.es3");
 
         [Fact]
-        public void Job27_SaveAndLoad_YearlySaveAndSaveFileWithLimit()
+        public void SaveAndLoad_YearlySaveAndSaveFileWithLimit()
         {
             StartGame();
             Months(12);

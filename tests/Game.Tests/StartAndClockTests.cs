@@ -1,5 +1,5 @@
 // The start, new game, good start, mode tip, the clock, the main log, tips and toast, help texts and
-// hostile sects (DESIGN.md jobs 1-6, 24, 25, 29), driven as the host drives the game.
+// hostile sects, driven as the host drives the game.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -43,7 +43,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job01_Start_ContinuesTheSaveWithNewGameHidden()
+        public void Start_ContinuesTheSaveWithNewGameHidden()
         {
             Assert.True(Shown("NewGame"));
             Assert.Contains(310001, Data.PreloadEvent.Keys);
@@ -77,7 +77,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job02_NewGame_NextModeNameAndBeginGame()
+        public void NewGame_NextModeNameAndBeginGame()
         {
             for (int i = 1; i <= 8; i++)
             {
@@ -119,7 +119,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job03_GoodStart_AddsTheEliteMember()
+        public void GoodStart_AddsTheEliteMember()
         {
             Run("type NewGame/textFieldName 青云门");
             Run("toggle NewGame/toggleGroup/T2");
@@ -148,7 +148,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job04_ModeTip_ShowsTheLongTip()
+        public void ModeTip_ShowsTheLongTip()
         {
             Assert.Contains("opened: Tips", Run("call NewGame ShowGameModTip"));
             var tip = Text("Tips/Panel/LongTip/ScrollView/Viewport/Content/TextDes");
@@ -157,7 +157,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job05_Clock_MonthsCultivationAgeingAndStopTime()
+        public void Clock_MonthsCultivationAgeingAndStopTime()
         {
             StartGame();
             var master = Player.GetMasterRole();
@@ -179,7 +179,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job06_MainLog_RowsAndBattleRecord()
+        public void MainLog_RowsAndBattleRecord()
         {
             StartGame();
             Assert.Equal(new[] { "「人际」【" + Player.GetMasterRole().Name + "】 成功加入本门" }, Rows("Log"));
@@ -473,7 +473,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job24_Tips_AlertInputAndToast()
+        public void Tips_AlertInputAndToast()
         {
             var tips = GlobalUI.Instance.TipJs;
             var said = "";
@@ -528,7 +528,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job25_HelpTexts_ShowTheNumberedText()
+        public void HelpTexts_ShowTheNumberedText()
         {
             Assert.Contains("tips: 开局自带1个精英弟子", Run("call NewGame whatThis 11"));
             Run("call NewGame whatThis 3");
@@ -537,7 +537,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job29_HostileSects_ActOnThePlayer()
+        public void HostileSects_ActOnThePlayer()
         {
             StartGame();
             foreach (var mp in Data.MenPaiDic.Values.Where(m => !m.IsPlayer())) mp.Friendship = -100;
